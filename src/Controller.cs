@@ -93,6 +93,8 @@ public class Controller : MonoBehaviour
     private void Awake()
     {
         instance = this;
+        // Set before any Start, because MineralMine and MineralSpark read it in theirs.
+        mineral = (Mineral)Database.instance.GetData.targetMine;
     }
 
     /// <summary>
@@ -271,12 +273,8 @@ public class Controller : MonoBehaviour
 
     private void LoadManager()
     {
-        // After the first prestige reset, with no shafts rebuilt yet, the old managers are
-        // dropped.
-        if (data.mine[data.targetMine].profile.Count > 0 && mineShafts.Count == 0)
-            if (data.mine[data.targetMine].resetCount == 1)
-                data.mine[data.targetMine].profile.Clear();
-
+        // A prestige reset drops the mine's managers in Database.Mine.Initialize, so the managers
+        // found here were hired since and stay.
         manager.Profiles = data.mine[data.targetMine].profile;
 
         if (data.cards == null)

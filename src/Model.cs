@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -59,14 +60,29 @@ public class Model : MonoBehaviour
     {
         GetUpgradeBase(floor, position, out double basePrice, out float factor);
 
-        double price = GetUpgradePrice(floor, level, 1, position);
-        price -= (price / 100) * upgradeCostPercent;
+        // The discounted price of step levels, as the upgrade charges it.
+        Func<int, double> priceOf = step =>
+        {
+            double stepPrice = GetUpgradePrice(floor, level, step, position);
+            return stepPrice - (stepPrice / 100) * upgradeCostPercent;
+        };
+
+        double price = priceOf(1);
 
         if (price <= 0 || cash < price)
             return 0;
 
-        // Inverse of the series sum with one level's price as first term.
-        return (int)Math.Log((cash / price) * (factor - 1) + 1, factor);
+        // Inverse of the series sum with one level's price as first term. That price is rounded,
+        // so at the edges the log can be one off what the rounded series charges: step to it.
+        int maxLevel = (int)Math.Log((cash / price) * (factor - 1) + 1, factor);
+
+        while (priceOf(maxLevel + 1) <= cash)
+            maxLevel++;
+
+        while (maxLevel > 1 && priceOf(maxLevel) > cash)
+            maxLevel--;
+
+        return maxLevel;
     }
 
     private void GetUpgradeBase(int floor, Position position, out double basePrice, out float factor)
@@ -232,10 +248,44 @@ public class Model : MonoBehaviour
         }
     }
 
-    /// <summary>A new manager: a weighted rank roll, then a skill roll valid for the station.</summary>
+    /// <summary>
+    /// A new manager: by superManagerConfig.recruimentRate percent a super manager of a card the
+    /// player holds for this station, else a weighted rank roll, then a skill roll valid for the
+    /// station.
+    /// </summary>
     public Profile GetManagerProfile(Position position, double price)
     {
+        Profile superManager = GetSuperManagerProfile(position, price);
+        if (superManager != null)
+            return superManager;
+
         return GetManagerProfile(RollExperience(), position, price);
+    }
+
+    /// <summary>
+    /// Super managers come only from cards of level 1 or more: their numbers are the card level's
+    /// row (Manager.GetSuperManager*), which a skill without a card or a level 0 card lacks. The
+    /// card's position is the station its manager works. Null when none is hired.
+    /// </summary>
+    private Profile GetSuperManagerProfile(Position position, double price)
+    {
+        List<ManagerCard> cards = Manager.instance.Cards.FindAll(card => card.level > 0 && card.position == position);
+
+        // Rolled only when a card is there, so without cards the rolls stay as they were.
+        if (cards.Count == 0 || UnityEngine.Random.Range(0, 100) >= setting.superManagerConfig.recruimentRate)
+            return null;
+
+        Skill skill = cards[UnityEngine.Random.Range(0, cards.Count)].skill;
+
+        Profile profile = new Profile();
+        profile.position = position;
+        profile.experience = Experience.Expert;
+        profile.price = price;
+        profile.skill = skill;
+        profile.effective = Manager.instance.GetSuperManagerEffective(skill);
+        profile.cooldown = Manager.instance.GetSuperManagerCooldown(skill);
+        profile.maintain = Manager.instance.GetSuperManagerDuration(skill);
+        return profile;
     }
 
     /// <summary>A new manager of a given rank, as a merge gives.</summary>

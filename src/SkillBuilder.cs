@@ -178,12 +178,15 @@ public class SkillBuilder : MonoBehaviour {
 
     // ######################################## //
     public void UpgradeSkillTree() {
+        // A prestige past the last floor grants nothing more.
+        if(properties.currentSkill == skillTree.Length) {
+            return;
+        }
+
         // Increment first, so currentSkill - 1 is the index of the skill just granted. The effect
         // is applied now, even though the floor is drawn only on Build.
         properties.currentSkill++;
 
-        // This throws if currentSkill goes past skillTree.Length; callers must stop once every
-        // floor is granted.
         switch(skillTree[properties.currentSkill - 1].skillTYPE) {
             case SkillTYPE.AdsBoostTime: properties.adsBoostTime += skillTree[properties.currentSkill - 1].effective; break;
             case SkillTYPE.AdsBoostBonus: properties.adsBoostBonus += skillTree[properties.currentSkill - 1].effective; break;

@@ -14,6 +14,7 @@ public class Social : MonoBehaviour {
     [SerializeField] private GameObject shareButton;
 
     private string shared = "Shared";
+    private string shareLink = "https://store.example/details?id=com.example.idletycoon";
     private string shareSuccess = "Share success.";
     private string youAreLoggedIn = "You are logged in.";
     private string youAreNotLoggedIn = "You aren't logged in.";
@@ -31,6 +32,19 @@ public class Social : MonoBehaviour {
 
     // ######################################## //
     public void OpenSocialPopup() {
+        Display();
+        graphic.ShowPopup(true, Graphic.Dialog.Social);
+    }
+
+    // ######################################## //
+    private void Display() {
+        // Logged in, the popup shows the account and offers to share; otherwise it offers to log
+        // in.
+        bool loggedIn = SignIn.instance.IsLoggedIn;
+        userName.text = loggedIn ? SignIn.instance.UserName : youAreNotLoggedIn;
+        userPicture.sprite = loggedIn ? SignIn.instance.UserPicture : userNull;
+        loginButton.SetActive(!loggedIn);
+        shareButton.SetActive(loggedIn);
     }
 
     // ######################################## //
@@ -49,13 +63,30 @@ public class Social : MonoBehaviour {
 
     // ######################################## //
     private void LoginSuccess() {
+        Display();
+        Notify.instance.ShowNotification(youAreLoggedIn);
     }
 
     // ######################################## //
     public void Share() {
+        SignIn.instance.Share(shareLink, () => {
+            // Only the first share is rewarded; later ones are posted without a reward.
+            if(Shared == 0) {
+                ShareSuccess();
+            } else {
+                Notify.instance.ShowNotification(sharedRewardReceived);
+            }
+        }, () => {
+            Notify.instance.ShowNotification(youAreNotLoggedIn);
+            Sound.instance.Play("Notification");
+        });
     }
 
     // ######################################## //
     public void Login() {
+        SignIn.instance.Login(LoginSuccess, () => {
+            Notify.instance.ShowNotification(youAreNotLoggedIn);
+            Sound.instance.Play("Notification");
+        });
     }
 }

@@ -224,6 +224,8 @@ public class _Controller : MonoBehaviour
         double performance = _System.instance.GetTotalPerformance(1, offset, elevator.Property.movementSpeed, elevator.Property.loadingSpeed, elevator.Property.load);
 
         elevator.UpdateCable(performance);
+        // The longer trip can make the lift the slowest stage, which lowers idle income.
+        UpdateIdleCash();
 
         Sound.instance.Play("Explosion");
         // Cash is deducted after the shaft is added so the unlock price refreshed by SetCash is
@@ -393,8 +395,21 @@ public class _Controller : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Back to the main mine through Splash, from the complete popup or from the exit dialog.
+    /// </summary>
     public void Claim()
     {
+        // Leaving before the mission is complete gives it up: the quest goes back on offer, so
+        // Splash opens the main mine rather than this mission again. Mission progress is never
+        // saved, so a later try starts from the start cash.
+        if (!missionComplete)
+        {
+            data.quest.currentMissionTime = string.Empty;
+            data.quest.missionState = MissionState.Available;
+            Database.instance.SetData(data);
+        }
+
         SceneManager.LoadScene("Splash");
     }
 

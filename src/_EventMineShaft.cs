@@ -228,9 +228,7 @@ public class _EventMineShaft : MonoBehaviour
 
         ActiveSkill();
 
-        // ActiveSkill has already done the recheck for UpgradeCost. Mining speed needs its own
-        // recheck here.
-        if (profile.skill == Skill.MiningSpeed)
+        if (profile.skill == Skill.UpgradeCost)
         {
             _Events.instance.CheckUpdateMineShaft();
         }
@@ -285,7 +283,7 @@ public class _EventMineShaft : MonoBehaviour
         // Its stamp is used later to work out offline time.
         mineShaftBoost.Refresh();
         
-        if (profile.skill == Skill.MiningSpeed)
+        if (profile.skill == Skill.UpgradeCost)
         {
             _Events.instance.CheckUpdateMineShaft();
         }
@@ -411,7 +409,7 @@ public class _EventMineShaft : MonoBehaviour
 
         mineShaftBoost.Refresh();
 
-        if (profile.skill == Skill.MiningSpeed)
+        if (profile.skill == Skill.UpgradeCost)
         {
             _Events.instance.CheckUpdateMineShaft();
         }

@@ -910,7 +910,8 @@ public class _Events : MonoBehaviour
     public void Claim()
     {
         data.Initialize();
-        ExitEventMine();
+        _Database.instance.SetData(data);
+        SceneManager.LoadScene("Splash");
     }
 
     void OnApplicationPause(bool paused)

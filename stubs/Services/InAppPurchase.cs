@@ -1,5 +1,6 @@
 // Stand-in for the app store. It answers unpaid: no purchase goes through, so nothing is granted,
-// and the game's notice says so. Only a test's own call to SetPaid lets purchases succeed.
+// and the game's notice says so. Only a test's own call to SetPaid lets purchases succeed, and only
+// until the next launch.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -25,6 +26,8 @@ public class InAppPurchase : MonoBehaviour
         }
 
         instance = this;
+        // A new launch starts unpaid, whatever a test set before.
+        paid = false;
         DontDestroyOnLoad(gameObject);
     }
 

@@ -132,7 +132,8 @@ namespace UnityEngine
 
     public class WWW
     {
-        private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(5) };
+        // No proxy: the only address ever asked is on this machine.
+        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseProxy = false }) { Timeout = TimeSpan.FromSeconds(5) };
 
         /// <summary>
         /// The request is made at once. With WWW_HOST (host:port) set, it goes to that address on

@@ -1,0 +1,208 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MainMineTests
+{
+    private static int Count<T>() where T : MonoBehaviour
+    {
+        return Engine.Behaviours.OfType<T>().Count(b => !Engine.IsAsset(b.gameObject));
+    }
+
+    private static bool Active(string path)
+    {
+        return SceneBuilder.FindPath(path).activeSelf;
+    }
+
+    [Fact]
+    public void TapsCarryShaftStockUpAndIntoCashThenStationsRest()
+    {
+        using Play play = new Play();
+        play.Run("tap Controller.UnlockMineShaftWithCash", "tap MineShaft.StartMining", "wait 12");
+        Assert.Equal("20", play.Label("MineShaft(Clone)/cashLabel"));
+
+        play.Run("click Elevator.appointButton", "wait 3");
+        Assert.Equal("0", play.Label("MineShaft(Clone)/cashLabel"));
+        Assert.Equal("20", play.Label("Elevator/cashLabel"));
+
+        play.Run("click Warehouse.appointButton", "wait 8");
+        Assert.Equal("0", play.Label("Elevator/cashLabel"));
+        Assert.Equal("110", play.Label("Graphic/mainScreen.cash"));
+
+        // Without managers each station waits for its next tap.
+        Assert.DoesNotContain("not interactable", play.Run("click MineShaft.appointButton", "click Elevator.appointButton", "click Warehouse.appointButton"));
+    }
+
+    [Fact]
+    public void NewShaftsForCashAndForSuperCashThroughConfirm()
+    {
+        using Play play = new Play();
+        play.Run("tap Controller.UnlockMineShaftWithCash");
+        Assert.Equal("90", play.Label("Graphic/mainScreen.cash"));
+        Assert.Equal("100", play.Label("Controller/unlockPriceLabel"));
+        Assert.Equal(-6, SceneBuilder.FindPath("Controller/barrier").transform.position.y, 3);
+
+        play.Run("tap Controller.UnlockMineShaftWithSuperCash");
+        Assert.Equal("Not enough cash.", play.Label("Notify/notificationLabel"));
+        play.Run("tap Controller.SetSuperCash 10", "tap Controller.UnlockMineShaftWithSuperCash");
+        Assert.True(Confirm.instance.isShowing);
+        play.Run("tap Confirm.ButtonYes");
+        Assert.Equal(2, Controller.instance.MineShafts.Count);
+        Assert.Equal("0", play.Label("Graphic/mainScreen.superCash"));
+
+        // The cable now reaches two floors, and the cabin brings up the new shaft's stock.
+        Assert.Equal(17, Elevator.instance.Property.totalTransportation);
+        play.Run("tap MineShaft[1].StartMining", "wait 12", "click Elevator.appointButton", "wait 6");
+        Assert.Equal("100", play.Label("Elevator/cashLabel"));
+    }
+
+    [Fact]
+    public void LevelButtonsUpgradeStationsWithMilestoneBonusAndArrows()
+    {
+        using Play play = new Play();
+        play.Run("tap Controller.UnlockMineShaftWithCash", "tap Controller.SetCash 10000");
+        Assert.True(Active("Elevator/levelUpArrows[1]"));
+
+        play.Run("click Elevator.levelButton", "tap Controller.SetUpgradeElevatorStep 10");
+        Assert.Equal("467", play.Label("Graphic/popup.elevatorPopup/elevatorPopup.upgradePrice"));
+        Assert.Equal("+5", play.Label("Graphic/popup.elevatorPopup/elevatorPopup.superCashBonusLabel"));
+        play.Run("tap Controller.UpgradeElevator", "tap Controller.CloseElevatorPopup");
+        Assert.Equal(11, Elevator.instance.Property.level);
+        Assert.Equal("5", play.Label("Graphic/mainScreen.superCash"));
+
+        // Any other step buys the most levels cash affords: 29 here, past two transporter levels.
+        play.Run("click Warehouse.levelButton", "tap Controller.SetUpgradeWarehouseStep 0");
+        Assert.Equal("x29 Level", play.Label("Graphic/popup.warehousePopup/warehousePopup.upgradeLevel"));
+        play.Run("tap Controller.UpgradeWarehouse", "tap Controller.CloseWarehousePopup");
+        Assert.Equal(3, Count<Transporter>());
+        Assert.Equal("20", play.Label("Graphic/mainScreen.superCash"));
+
+        play.Run("click MineShaft.levelButton", "tap Controller.SetUpgradeMineShaftStep 10", "tap Controller.UpgradeMineShaft");
+        Assert.Equal(2, Count<Miner>());
+        Assert.Equal("25", play.Label("Graphic/mainScreen.superCash"));
+
+        // What is left buys a level of the elevator, but not ten.
+        Assert.True(Active("Elevator/levelUpArrows[0]"));
+        Assert.False(Active("Elevator/levelUpArrows[1]"));
+    }
+
+    [Fact]
+    public void FencePaysCountsDownAndOpensTheWayToTheNextShaft()
+    {
+        using Play play = new Play();
+        play.Run("tap Controller.SetCash 100000000");
+        play.Run(Enumerable.Repeat("tap Controller.UnlockMineShaftWithCash", 5).ToArray());
+        Fence fence = Play.Find<Fence>();
+        Assert.True(fence.Property.locked);
+        Assert.False(Active("Controller/barrier"));
+
+        play.Run("tap Fence.UnlockFence", "wait 2");
+        Assert.Equal("94.88M", play.Label("Graphic/mainScreen.cash"));
+        Assert.Equal("58s", play.Label("Controller/fenceGroup[0]/content/processLayout/processTimeLabel"));
+
+        play.Run("tap Fence.WatchAdsToReduceProcessTime", "tap Controller.SetSuperCash 100", "tap Fence.UnlockFenceWithSuperCash", "tap Confirm.ButtonYes");
+        Assert.Equal("76", play.Label("Graphic/mainScreen.superCash"));
+        Assert.Equal(0, fence.Property.remaining);
+
+        play.Run("tap Fence.UnlockFence");
+        Assert.False(fence.gameObject.activeSelf);
+        Assert.True(Active("Controller/barrier"));
+        play.Run("tap Controller.UnlockMineShaftWithCash");
+        Assert.Equal(6, Controller.instance.MineShafts.Count);
+    }
+
+    [Fact]
+    public void ManagedStationsWorkWithoutTapsAndASkillEndsIntoCooldown()
+    {
+        using Play play = new Play();
+        play.Run("tap Controller.UnlockMineShaftWithCash", "tap Controller.SetCash 1000", "tap MineShaft.StartMining", "wait 12");
+        play.Run("click Elevator.managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup");
+        play.Run("click Warehouse.managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup", "wait 12");
+        Assert.Equal("910", play.Label("Graphic/mainScreen.cash"));
+
+        play.Run("tap Elevator.ManagerSkill false", "wait 1");
+        int left = Elevator.instance.Profiles.maintainRemaining;
+        Assert.Equal(Elevator.instance.Profiles.maintain - 1, left);
+
+        // Ten seconds away count against the running skill.
+        play.Run("quit");
+        Database.Data data = Database.instance.GetData;
+        Database.Mine mine = data.mine[0];
+        mine.offline = DateTime.Now.AddSeconds(-10).ToString();
+        data.mine[0] = mine;
+        Database.instance.SetData(data);
+        play.session = new Session(play.folder);
+        Profile profile = Elevator.instance.Profiles;
+        Assert.Equal(left - 10, profile.maintainRemaining);
+        Assert.NotNull(play.Label("Elevator/timerLabel"));
+
+        play.Run("wait " + left);
+        Assert.Equal(0, profile.maintainRemaining);
+        Assert.True(profile.cooldownRemaining > 0);
+        Assert.Equal(new Elevator.ElevatorBoost { loadingSpeed = 1, movementSpeed = 1, loadExpansion = 1 }, Elevator.instance.Boosts);
+    }
+
+    #region Model rules
+    [Fact]
+    public void UpgradePriceIsASeriesFromTheStationBaseAndADiscountBuysMore()
+    {
+        using Play play = new Play();
+        Model model = Play.Find<Model>();
+        Assert.Equal(467, model.GetUpgradePrice(0, 1, 10, Position.Elevator));
+        Assert.Equal(467, model.GetUpgradePrice(0, 1, 4, Position.Elevator) + model.GetUpgradePrice(0, 5, 6, Position.Elevator), 0);
+        // A shaft's series starts from its unlock price, 100 for the second shaft.
+        Assert.Equal(115, model.GetUpgradePrice(1, 1, 1, Position.MineShaft));
+        Assert.Equal(0, model.GetMaxUpgradeLevel(12, 0, 1, Position.Elevator, 0));
+        Assert.Equal(1, model.GetMaxUpgradeLevel(12, 0, 1, Position.Elevator, 50));
+    }
+
+    [Fact]
+    public void MostAffordableLevelIsZeroWhenNoneAndExactAtTheEdge()
+    {
+        using Play play = new Play();
+        Model model = Play.Find<Model>();
+        Assert.Equal(0, model.GetMaxUpgradeLevel(22, 0, 1, Position.Elevator, 0));
+        Assert.Equal(9, model.GetMaxUpgradeLevel(466, 0, 1, Position.Elevator, 0));
+        Assert.Equal(10, model.GetMaxUpgradeLevel(467, 0, 1, Position.Elevator, 0));
+        // Where the log of the rounded first price is one off, the count still matches the price.
+        Assert.Equal(49, model.GetUpgradePrice(0, 1, 2, Position.Elevator));
+        Assert.Equal(2, model.GetMaxUpgradeLevel(49, 0, 1, Position.Elevator, 0));
+        Assert.Equal(57, model.GetUpgradePrice(0, 2, 2, Position.Elevator));
+        Assert.Equal(1, model.GetMaxUpgradeLevel(56, 0, 2, Position.Elevator, 0));
+    }
+
+    [Fact]
+    public void BoostLevelsAndTheirSuperCashBonus()
+    {
+        using Play play = new Play();
+        Model model = Play.Find<Model>();
+        Assert.Equal(10, model.GetNextBoostAtLevel(1, Position.Elevator));
+        Assert.Equal(25, model.GetNextBoostAtLevel(10, Position.Warehouse));
+        Assert.Equal(int.MaxValue, model.GetNextBoostAtLevel(200, Position.MineShaft));
+        Assert.Equal(0, model.GetLastBoostAtLevel(9, Position.Elevator));
+        Assert.Equal(10, model.GetLastBoostAtLevel(24, Position.Elevator));
+        Assert.Equal(200, model.GetLastBoostAtLevel(300, Position.Elevator));
+
+        Assert.Equal(15, model.GetSuperCashBonus(25, 9, Position.Elevator));
+        Assert.Equal(0, model.GetSuperCashBonus(24, 10, Position.Elevator));
+        Assert.Equal(155, model.GetSuperCashBonus(300, 1, Position.MineShaft));
+    }
+
+    [Fact]
+    public void ShaftPriceJumpsPastEachBarrierAndFencesTakeTheirRow()
+    {
+        using Play play = new Play();
+        Model model = Play.Find<Model>();
+        Assert.Equal(100000, model.GetMineShaftPriceWithCash(4));
+        Assert.Equal(5000000, model.GetMineShaftPriceWithCash(5));
+        Assert.Equal(50000000, model.GetMineShaftPriceWithCash(6));
+        Assert.Equal(2.5e12, model.GetMineShaftPriceWithCash(10));
+
+        Fence.Properties fence = model.GetFenceProperty(10);
+        Assert.True(fence.locked);
+        Assert.Equal(new[] { 120, 120, 60, 100 }, new[] { fence.duration, fence.remaining, fence.reduced, fence.superCashPrice });
+        Assert.Equal(2.5e12, fence.cashPrice);
+    }
+    #endregion
+}
