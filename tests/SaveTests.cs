@@ -39,10 +39,10 @@ public class SaveTests
         {
             Database.Mine mine = data.mine[0];
             MineShaft.Properties shaft = mine.mineShaft[0];
-            shaft.totalExtraction = 1000;
+            shaft.totalExtraction = 200;
             mine.mineShaft[0] = shaft;
-            mine.elevator.totalTransportation = 1000;
-            mine.warehouse.totalTransportation = 1000;
+            mine.elevator.totalTransportation = 200;
+            mine.warehouse.totalTransportation = 200;
 
             mine.profile = new List<Profile>();
             foreach (Position position in new[] { Position.MineShaft, Position.Elevator, Position.Warehouse })
