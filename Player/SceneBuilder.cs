@@ -16,7 +16,8 @@ using UnityEngine;
 /// keys are component type names (value: that component's inspector values) and directives:
 /// "$active": false (built hidden: a dialog), "$children": [SPEC, ...], "$position": [x, y, z],
 /// "$name", "$parent": "Root/child" (built under that object), "$wrap": NAME (inside a new bare
-/// object of that name).
+/// object of that name), "$click": "Method[:arg]" (on a button placeholder: the Inspector's On Click
+/// entry, calling that method of the component whose field holds the button).
 /// A SPEC may also be a string "Text+UpgradeEffect" (a child with those components) or an array of
 /// child SPECs. Reference fields take: nothing (a field typed as a game component points at the
 /// scene's one, else a blank placeholder child), a SPEC for the placeholder, "@Prefab", "=Root/child"
@@ -46,6 +47,8 @@ public static class SceneBuilder
     private static List<GameObject> sceneRoots;
     /// <summary>Components named in a spec (not made for a field's placeholder): what fields of their type point at.</summary>
     private static HashSet<Component> declared;
+    /// <summary>The component whose fields are being wired: what a placeholder's "$click" calls.</summary>
+    private static Component wiring;
 
     public static void Build(string scene)
     {
@@ -179,9 +182,12 @@ public static class SceneBuilder
     {
         if (p.component is MonoBehaviour)
         {
+            Component outer = wiring;
+            wiring = p.component;
             ExpandCounts(p.values, p.component.GetType());
             JsonUtility.Overwrite(p.values, p.component);
             Wire(p.component, p.component.GetType(), p.values, p.component.gameObject, "", p.prefab, false);
+            wiring = outer;
         }
         else
             ApplyEngineValues(p.component, p.values);
@@ -389,7 +395,30 @@ public static class SceneBuilder
         foreach (Pending p in pending)
             Configure(p);
 
+        if (node is JsonObject spec && spec["$click"] is JsonNode click)
+            AddClick(go, (string)click);
+
         return As(go, type);
+    }
+
+    /// <summary>
+    /// An Inspector On Click entry: "Method" or "Method:argument" of the component whose field holds
+    /// this button.
+    /// </summary>
+    private static void AddClick(GameObject go, string entry)
+    {
+        string[] parts = entry.Split(':', 2);
+        UnityEngine.Events.UnityEvent onClick = go.GetComponent<UnityEngine.UI.Button>()?.onClick ?? go.GetComponent<GUIButton>()?.onClicked
+            ?? throw new InvalidOperationException(go.name + " has no button for $click");
+
+        MethodInfo method = wiring.GetType().GetMethods().FirstOrDefault(m => m.Name == parts[0] && m.GetParameters().Length == parts.Length - 1)
+            ?? throw new InvalidOperationException(wiring.GetType().Name + " has no public " + entry);
+
+        Type parameter = parts.Length > 1 ? method.GetParameters()[0].ParameterType : null;
+        object argument = parameter == null ? null
+            : parameter.IsEnum ? Enum.Parse(parameter, parts[1])
+            : Convert.ChangeType(parts[1], parameter, System.Globalization.CultureInfo.InvariantCulture);
+        onClick.AddPersistentListener(wiring, parts[0], argument);
     }
 
     private static object As(GameObject go, Type type)

@@ -19,8 +19,10 @@ public class MainMineTests
     public void TapsCarryShaftStockUpAndIntoCashThenStationsRest()
     {
         using Play play = new Play();
-        play.Run("tap Controller.UnlockMineShaftWithCash", "tap MineShaft.StartMining", "wait 12");
+        play.Run("click Controller.unlockButton", "click MineShaft.appointButton", "wait 12");
         Assert.Equal("20", play.Label("MineShaft(Clone)/cashLabel"));
+        // The second shaft costs 100, more than is left.
+        Assert.Equal("not interactable\n", play.Run("click Controller.unlockButton"));
 
         play.Run("click Elevator.appointButton", "wait 3");
         Assert.Equal("0", play.Label("MineShaft(Clone)/cashLabel"));
