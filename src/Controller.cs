@@ -519,13 +519,13 @@ public class Controller : MonoBehaviour
         int max = setting.configuration.maxStorageTime;
         int offTime = Utilities.GetOfflineTime(data.mine[data.targetMine].offline);
 
-        // Offline time is capped at maxStorageTime. Times of zero or under minStorageTime give no
-        // reward and go straight to the event or offline popup flow.
+        // Offline time is capped at maxStorageTime. Times of zero or under minStorageTime, or a mine
+        // with no idle cash, give no reward and go straight to the event or offline popup flow.
         offTime = Mathf.Clamp(offTime, 0, max);
 
         lastOfflineDuration = offTime;
 
-        if (offTime == 0 || offTime < setting.configuration.minStorageTime)
+        if (offTime == 0 || offTime < setting.configuration.minStorageTime || idleCash == 0)
         {
             if(_Database.instance.GetData.completed)
             {

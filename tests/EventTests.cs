@@ -60,6 +60,11 @@ public class EventTests
         int points = int.Parse(play.Label("_EventGraphic/popup.completePopup/completePopup.bonusPointLabel"));
         Assert.InRange(points, 800, 1200);
 
+        // The main mine was left minutes ago and earns no idle cash: the popup opens all the same.
+        Database.Mine mine = Database.instance.GetData.mine[0];
+        mine.offline = System.DateTime.Now.AddMinutes(-10).ToString();
+        Database.instance.GetData.mine[0] = mine;
+
         play.Run("tap _Events.Claim");
         Assert.Equal("Game", Engine.sceneName);
         _Database.Data data = _Database.instance.GetData;
