@@ -140,6 +140,10 @@ public class Database : MonoBehaviour
 
         if (!PlayerPrefs.HasKey(firstOpenKey))
             PlayerPrefs.SetString(firstOpenKey, DateTime.Now.Date.ToString("yyyy-MM-dd"));
+
+        // Each launch of the app counts as a session (the offers wait for the second); trips
+        // between mines reload the main mine but come back through this one object.
+        PlayerPrefs.SetInt("NewUserSession", PlayerPrefs.GetInt("NewUserSession", 0) + 1);
     }
     #endregion
 

@@ -192,13 +192,16 @@ public class MineShaft : MonoBehaviour
 		// ActiveManager(1) when the cooldown ends.
 		Manager.instance.ActiveManager(-1);
 		ActiveSkill();
+		// The prestige tower's managerBoostTime lengthens the skill by that percentage, as the
+		// manager list shows it.
+		int maintain = profile.maintain + (int)(profile.maintain * SkillBuilder.instance.Property.managerBoostTime / 100f);
 		if (isX2Time)
 		{
-			profile.maintainRemaining = profile.maintain * 2;
+			profile.maintainRemaining = maintain * 2;
 		}
 		else
 		{
-			profile.maintainRemaining = profile.maintain;
+			profile.maintainRemaining = maintain;
 		}
 		profile.skillTime = DateTime.Now.ToString();
 		if (profile.skill == Skill.UpgradeCost)

@@ -94,9 +94,6 @@ public class SpecialPack : MonoBehaviour {
         instance = this;
         restoreButton.SetActive(false);
 
-        // Each load of the main mine counts as a session; the count is kept for the whole install.
-        PlayerPrefs.SetInt("NewUserSession", PlayerPrefs.GetInt("NewUserSession", 0) + 1);
-
         // The hot deal button shows only from the second new-user session on.
         if(PlayerPrefs.GetInt("NewUserSession", 0) >= 2) {
             buttonHotDeal.SetActive(true);

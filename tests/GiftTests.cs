@@ -130,7 +130,8 @@ public class GiftTests
     public void OffersFollowTheOfflinePopupFromTheSecondSession()
     {
         using Play play = new Play();
-        play.Run("tap DailyGifts.Claim", "wait 1");
+        // A trip to another mine in the first session is no second session.
+        play.Run("tap DailyGifts.Claim", "tap Controller.SetCash 5000000", "tap Controller.UnlockMine 1", "wait 1");
         Assert.False(Open("Graphic/popup.starterPack"));
         Assert.False(Open("SpecialPack/buttonHotDeal"));
 

@@ -42,7 +42,7 @@ public class MainMineTests
         using Play play = new Play();
         play.Run("tap Controller.UnlockMineShaftWithCash");
         Assert.Equal("90", play.Label("Graphic/mainScreen.cash"));
-        Assert.Equal("100", play.Label("Controller/unlockPriceLabel"));
+        Assert.Equal("100", play.Label("Controller/barrier/unlockPriceLabel"));
         Assert.Equal(-6, SceneBuilder.FindPath("Controller/barrier").transform.position.y, 3);
 
         play.Run("tap Controller.UnlockMineShaftWithSuperCash");
@@ -97,7 +97,8 @@ public class MainMineTests
         play.Run(Enumerable.Repeat("tap Controller.UnlockMineShaftWithCash", 5).ToArray());
         Fence fence = Play.Find<Fence>();
         Assert.True(fence.Property.locked);
-        Assert.False(Active("Controller/barrier"));
+        // The shaft button is on the barrier, which the fence hides.
+        Assert.Equal("not interactable\n", play.Run("click Controller.unlockButton"));
 
         play.Run("tap Fence.UnlockFence", "wait 2");
         Assert.Equal("94.88M", play.Label("Graphic/mainScreen.cash"));
@@ -109,8 +110,7 @@ public class MainMineTests
 
         play.Run("tap Fence.UnlockFence");
         Assert.False(fence.gameObject.activeSelf);
-        Assert.True(Active("Controller/barrier"));
-        play.Run("tap Controller.UnlockMineShaftWithCash");
+        play.Run("click Controller.unlockButton");
         Assert.Equal(6, Controller.instance.MineShafts.Count);
     }
 

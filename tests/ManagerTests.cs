@@ -17,11 +17,6 @@ public class ManagerTests
                 return "ProfileItem[" + i + "]";
     }
 
-    /// <summary>Level 51 stations, where the idle income no longer rounds to 0.</summary>
-    private static readonly string[] Upgrades = { "click MineShaft[0].levelButton", "tap Controller.SetUpgradeMineShaftStep 50", "tap Controller.UpgradeMineShaft",
-        "click Elevator.levelButton", "tap Controller.SetUpgradeElevatorStep 50", "tap Controller.UpgradeElevator",
-        "click Warehouse.levelButton", "tap Controller.SetUpgradeWarehouseStep 50", "tap Controller.UpgradeWarehouse", "tap Controller.CloseAllPopup" };
-
     private static readonly string[] HireOnElevatorAndWarehouse = { "tap Manager.CloseManagerPopup", "click Elevator.managerButton", "tap Manager.HireManager false",
         "tap Manager.CloseManagerPopup", "click Warehouse.managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup" };
 
@@ -49,7 +44,6 @@ public class ManagerTests
     {
         using Play play = new Play();
         play.Run(StartMine);
-        play.Run(Upgrades);
         play.Run("click MineShaft[0].managerButton", "tap Manager.HireManager false", "wait 10");
         MineShaft shaft = Play.Find<MineShaft>();
         Profile first = shaft.Profiles;
@@ -162,15 +156,16 @@ public class ManagerTests
         play.Run(StartMine);
         play.Run("click MineShaft[0].managerButton", "tap Manager.HireManager false");
         play.Run(HireOnElevatorAndWarehouse);
-        MineShaft shaft = Play.Find<MineShaft>();
-        object[] idle = { shaft.Boosts, Elevator.instance.Boosts, Warehouse.instance.Boosts };
+        object[] Boosts() => new object[] { Play.Find<MineShaft>().Boosts, Elevator.instance.Boosts, Warehouse.instance.Boosts };
+        object[] idle = Boosts();
 
+        // The rolled skills (walking speed, upgrade cost, walking speed) each change their station.
         play.Run("tap Manager.OverviewDisplay", "tap Manager.ActiveAllManager false");
-        Assert.NotEqual(idle[0], shaft.Boosts);
+        Assert.All(Enumerable.Range(0, 3), i => Assert.NotEqual(idle[i], Boosts()[i]));
         Assert.All(StationProfiles(), p => Assert.Equal(p.maintain, p.maintainRemaining));
 
         play.Run("wait " + (StationProfiles().Max(p => p.maintain) + 1));
-        Assert.Equal(idle, new object[] { shaft.Boosts, Elevator.instance.Boosts, Warehouse.instance.Boosts });
+        Assert.Equal(idle, Boosts());
         Assert.All(StationProfiles(), p => Assert.True(p.cooldownRemaining > 0));
     }
 
@@ -285,7 +280,6 @@ public class ManagerTests
     {
         using Play play = new Play();
         play.Run(StartMine);
-        play.Run(Upgrades);
         play.Run("click MineShaft[0].managerButton", "tap Manager.HireManager false");
         play.Run(HireOnElevatorAndWarehouse);
         double idle = Controller.instance.GetIdleCash();

@@ -47,13 +47,18 @@ public class MissionTests
     public void DailyMissionOffersAMissionAndAcceptingOpensTheMissionMine()
     {
         using Play play = new Play();
+        play.Run("tap Controller.SetCash 100000000", "tap Controller.SetSuperCash 100");
+        play.Run(Enumerable.Repeat("tap Controller.UnlockMineShaftWithCash", 5).ToArray());
+        foreach (string station in new[] { "Elevator", "Warehouse", "MineShaft[0]" })
+            play.Run("click " + station + ".managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup");
         Assert.False(Shown("DailyMission/missionButton"));
 
-        Restart(play, data => { });
+        // Opening the first barrier switches missions on; the bonus pays 1800 s of idle income.
+        play.Run("tap Fence.UnlockFence", "tap Fence.UnlockFenceWithSuperCash", "tap Confirm.ButtonYes", "tap Fence.UnlockFence");
         Assert.True(Shown("DailyMission/missionButton"));
         play.Run("tap DailyMission.DailyMissionDisplay");
         Assert.Equal("Beginner", play.Label("Graphic/popup.dailyMissionPopup/missionLabel"));
-        Assert.Equal(Utilities.ConvertCash(Controller.instance.GetIdleCash() * 1800), play.Label("Graphic/popup.dailyMissionPopup/cashBonusLabel"));
+        Assert.Equal("1.8K", play.Label("Graphic/popup.dailyMissionPopup/cashBonusLabel"));
         Assert.Equal("5", play.Label("Graphic/popup.dailyMissionPopup/superCashBonusLabel"));
 
         play.Run("tap DailyMission.AcceptMission");

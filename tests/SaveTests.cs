@@ -76,6 +76,7 @@ public class SaveTests
             play.Run("tap Controller.UnlockMineShaftWithCash");
         play.Run("click MineShaft[0].levelButton", "tap Controller.UpgradeMineShaft", "tap Controller.CloseMineShaftPopup",
             "click MineShaft[0].managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup",
+            "wait 12", "click Elevator.appointButton", "wait 11",
             "tap MineShaft[0].ManagerSkill false", "tap Boost.AddAdsBoost", "tap Fence.UnlockFence", "wait 3");
 
         string cash = play.Label(CashLabel);
@@ -89,6 +90,7 @@ public class SaveTests
         int adsBoost = Play.Find<Boost>().AdsBoostRemaining;
         int fence = Play.Find<Fence>().Property.remaining;
         Assert.Equal(2, shafts[0].level);
+        Assert.True(shafts[0].cash > 0 && elevator.cash > 0);
         Assert.True(manager.maintainRemaining > 0 && adsBoost > 0 && fence > 0);
 
         play.Restart();

@@ -116,6 +116,12 @@ public class WorldMapTests
         // Closing with the next floor still unbuilt builds it.
         play.Run("tap Controller.ResetMine 0", "tap SkillBuilder.ClosePrestigeTower");
         Assert.Equal(2, SkillBuilder.instance.Property.lastSkill);
+
+        // The fourth floor lengthens a manager's skill by 20%, a shaft manager's too.
+        Prestige(play);
+        Prestige(play);
+        play.Run("tap Controller.UnlockMineShaftWithCash", "click MineShaft[0].managerButton", "tap Manager.HireManager False", "tap MineShaft.ManagerSkill False");
+        Assert.Equal(Shafts[0].Profiles.maintain * 6 / 5, Shafts[0].Profiles.maintainRemaining);
     }
 
     [Fact]
