@@ -20,7 +20,7 @@ public static class Program
             Console.Out.Write(session.Run(line));
 
         if (!session.Ended)
-            session.Run("quit");
+            Console.Out.Write(session.Run("quit"));
 
         return 0;
     }

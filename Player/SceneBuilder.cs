@@ -16,8 +16,10 @@ using UnityEngine;
 /// keys are component type names (value: that component's inspector values) and directives:
 /// "$active": false (built hidden: a dialog), "$children": [SPEC, ...], "$position": [x, y, z],
 /// "$name", "$parent": "Root/child" (built under that object), "$wrap": NAME (inside a new bare
-/// object of that name), "$click": "Method[:arg]" (on a button placeholder: the Inspector's On Click
-/// entry, calling that method of the component whose field holds the button).
+/// object of that name), "$click": "Method[:arg]" or "Type.Method[:arg]" (the Inspector's On Click
+/// entry of the object's Button, or GUIButton, added when it has none: a method of the component
+/// whose field holds the object, or of the component of that type in the same prefab, else in the
+/// scene; an object argument is a scene path).
 /// A SPEC may also be a string "Text+UpgradeEffect" (a child with those components) or an array of
 /// child SPECs. Reference fields take: nothing (a field typed as a game component points at the
 /// scene's one, else a blank placeholder child), a SPEC for the placeholder, "@Prefab", "=Root/child"
@@ -49,6 +51,8 @@ public static class SceneBuilder
     private static HashSet<Component> declared;
     /// <summary>The component whose fields are being wired: what a placeholder's "$click" calls.</summary>
     private static Component wiring;
+    /// <summary>"$click" entries, wired once every object and component of the scene is built.</summary>
+    private static List<(GameObject go, string entry, Component holder)> clicks;
 
     public static void Build(string scene)
     {
@@ -61,6 +65,7 @@ public static class SceneBuilder
         sceneComponents = new List<Component>();
         sceneRoots = new List<GameObject>();
         declared = new HashSet<Component>();
+        clicks = new List<(GameObject, string, Component)>();
         dialogs.RemoveAll(d => d == null);
 
         List<Pending> pending = new List<Pending>();
@@ -85,6 +90,9 @@ public static class SceneBuilder
         foreach (Pending p in pending)
             Configure(p);
 
+        foreach ((GameObject go, string entry, Component holder) in clicks)
+            AddClick(go, entry, holder);
+
         foreach (GameObject prefab in prefabs.Values)
             Engine.MarkAsset(prefab);
     }
@@ -107,6 +115,9 @@ public static class SceneBuilder
         }
 
         GameObject go = new GameObject(name);
+
+        if (spec is JsonObject clickable && clickable["$click"] is JsonNode click)
+            clicks.Add((go, (string)click, wiring));
 
         if (parent != null)
         {
@@ -395,30 +406,54 @@ public static class SceneBuilder
         foreach (Pending p in pending)
             Configure(p);
 
-        if (node is JsonObject spec && spec["$click"] is JsonNode click)
-            AddClick(go, (string)click);
-
         return As(go, type);
     }
 
     /// <summary>
-    /// An Inspector On Click entry: "Method" or "Method:argument" of the component whose field holds
-    /// this button.
+    /// An Inspector On Click entry: "Method[:argument]" of the component whose field holds this
+    /// button, or "Type.Method[:argument]" of that type's component in the same prefab, else in the scene.
     /// </summary>
-    private static void AddClick(GameObject go, string entry)
+    private static void AddClick(GameObject go, string entry, Component holder)
     {
         string[] parts = entry.Split(':', 2);
         UnityEngine.Events.UnityEvent onClick = go.GetComponent<UnityEngine.UI.Button>()?.onClick ?? go.GetComponent<GUIButton>()?.onClicked
-            ?? throw new InvalidOperationException(go.name + " has no button for $click");
+            ?? go.AddComponent<UnityEngine.UI.Button>().onClick;
 
-        MethodInfo method = wiring.GetType().GetMethods().FirstOrDefault(m => m.Name == parts[0] && m.GetParameters().Length == parts.Length - 1)
-            ?? throw new InvalidOperationException(wiring.GetType().Name + " has no public " + entry);
+        int dot = parts[0].LastIndexOf('.');
+        Component target = holder;
+        if (dot >= 0)
+        {
+            Type type = FindType(parts[0].Substring(0, dot));
+            Transform root = go.transform;
+            while (root.parent != null)
+                root = root.parent;
+            GameObject prefab = prefabs.Values.FirstOrDefault(p => p == root.gameObject);
+            target = prefab?.GetComponentsInChildren<Component>(true).FirstOrDefault(type.IsInstanceOfType)
+                ?? sceneComponents.FirstOrDefault(c => type.IsInstanceOfType(c) && declared.Contains(c))
+                ?? throw new InvalidOperationException("No " + type.Name + " for the click of " + go.name);
+        }
 
-        Type parameter = parts.Length > 1 ? method.GetParameters()[0].ParameterType : null;
-        object argument = parameter == null ? null
-            : parameter.IsEnum ? Enum.Parse(parameter, parts[1])
-            : Convert.ChangeType(parts[1], parameter, System.Globalization.CultureInfo.InvariantCulture);
-        onClick.AddPersistentListener(wiring, parts[0], argument);
+        string name = parts[0].Substring(dot + 1);
+        MethodInfo method = target?.GetType().GetMethods().FirstOrDefault(m => m.Name == name && m.GetParameters().Length == parts.Length - 1)
+            ?? throw new InvalidOperationException((target?.GetType().Name ?? go.name) + " has no public " + entry);
+
+        object argument = parts.Length > 1 ? Argument(parts[1], method.GetParameters()[0].ParameterType) : null;
+        onClick.AddPersistentListener(target, name, argument);
+    }
+
+    /// <summary>A call's argument from its text; an object argument is a scene path, as an On Click entry holds one.</summary>
+    public static object Argument(string text, Type type)
+    {
+        if (type.IsEnum)
+            return Enum.Parse(type, text);
+        if (type == typeof(string))
+            return text;
+        if (typeof(UnityEngine.Object).IsAssignableFrom(type))
+        {
+            GameObject go = FindPath(text) ?? throw new InvalidOperationException("no object '" + text + "'");
+            return type == typeof(GameObject) ? go : go.GetComponent(type) ?? throw new InvalidOperationException(text + " has no " + type.Name);
+        }
+        return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     private static object As(GameObject go, Type type)

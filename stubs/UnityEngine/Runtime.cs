@@ -33,15 +33,38 @@ namespace UnityEngine
         internal static void EndFrame()
         {
             down.Clear();
+            pressed = released = false;
         }
 
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
 
-        // No pointer on this host: taps reach the game as button calls.
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
-        public static Vector3 mousePosition => Vector3.zero;
+        // One pointer (a finger or the left mouse button), moved by the host.
+        private static bool held, pressed, released;
+
+        /// <summary>Host-side: the pointer goes down at this screen point during the next frame.</summary>
+        public static void PressPointer(Vector3 position)
+        {
+            mousePosition = position;
+            held = pressed = true;
+        }
+
+        /// <summary>Host-side: the held pointer moves to this screen point.</summary>
+        public static void MovePointer(Vector3 position)
+        {
+            mousePosition = position;
+        }
+
+        /// <summary>Host-side: the pointer comes up during the next frame.</summary>
+        public static void ReleasePointer()
+        {
+            held = false;
+            released = true;
+        }
+
+        public static bool GetMouseButton(int button) => button == 0 && held;
+        public static bool GetMouseButtonDown(int button) => button == 0 && pressed;
+        public static bool GetMouseButtonUp(int button) => button == 0 && released;
+        public static Vector3 mousePosition { get; private set; }
     }
 
     public class PlayerPrefs
@@ -127,7 +150,16 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public bool orthographic { get; set; } = true;
 
-        public Vector3 ScreenToWorldPoint(Vector3 position) => position;
+        // A tall phone screen, the shape that aspect gives.
+        public int pixelWidth => 1080;
+        public int pixelHeight => 1920;
+
+        /// <summary>The world point under a screen point, position.z in front of the camera.</summary>
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            float unitsPerPixel = 2 * orthographicSize / pixelHeight;
+            return transform.position + new Vector3((position.x - pixelWidth / 2f) * unitsPerPixel, (position.y - pixelHeight / 2f) * unitsPerPixel, position.z);
+        }
     }
 
     public class WWW

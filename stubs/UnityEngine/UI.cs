@@ -75,6 +75,10 @@ namespace UnityEngine.Events
             persistent.Add((target, method, argument));
         }
 
+        /// <summary>Host-side: what a press calls, to find the button that makes a call.</summary>
+        public IEnumerable<(Object target, string method, object argument)> PersistentCalls => persistent;
+        public IEnumerable<UnityAction> Listeners => listeners;
+
         public void Invoke()
         {
             foreach ((Object target, string method, object argument) in persistent.ToArray())
