@@ -358,19 +358,15 @@ public class Gacha : MonoBehaviour
     //Đưa vào bài thầy nào trả về vị trí thợ đấy
     private Position GetPositionBySkill(Skill skill)
     {
-        // Only these six skills map to warehouse or elevator; every other skill is treated as a
-        // mine shaft one. Hiring picks super managers by this position, so a skill must go to a
-        // station that runs it: the gift drone rate is a warehouse card, as the special pack
-        // gives it, and total transportation is an elevator one.
+        // Only these four skills map to warehouse or elevator; every other skill is treated as a
+        // mine shaft one.
         if (skill == Skill.WalkingSpeedAndLoadingSpeed ||
-            skill == Skill.InstantCashToWarehousePerSeconds ||
-            skill == Skill.GiftPigAppearRate)
+            skill == Skill.InstantCashToWarehousePerSeconds)
         {
             return Position.Warehouse;
         }
         else if (skill == Skill.MovementSpeedAndLoadingSpeed ||
-                 skill == Skill.InstantCashToElevatorPerSeconds ||
-                 skill == Skill.MultiplyTotalTransportation)
+                 skill == Skill.InstantCashToElevatorPerSeconds)
         {
             return Position.Elevator;
         }

@@ -364,7 +364,7 @@ public class Model : MonoBehaviour
     }
 
     /// <summary>The skills each station can use.</summary>
-    public static bool FitsPosition(Skill skill, Position position)
+    private static bool FitsPosition(Skill skill, Position position)
     {
         switch (position)
         {

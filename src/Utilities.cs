@@ -1,3 +1,5 @@
+// CheckAppInstallation stands in for the phone's answer whether another app is installed: none is
+// here, so the shop always offers the other game.
 using System;
 
 /// <summary>

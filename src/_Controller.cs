@@ -224,8 +224,6 @@ public class _Controller : MonoBehaviour
         double performance = _System.instance.GetTotalPerformance(1, offset, elevator.Property.movementSpeed, elevator.Property.loadingSpeed, elevator.Property.load);
 
         elevator.UpdateCable(performance);
-        // The longer trip can make the lift the slowest stage, which lowers idle income.
-        UpdateIdleCash();
 
         Sound.instance.Play("Explosion");
         // Cash is deducted after the shaft is added so the unlock price refreshed by SetCash is

@@ -228,7 +228,9 @@ public class _EventMineShaft : MonoBehaviour
 
         ActiveSkill();
 
-        if (profile.skill == Skill.UpgradeCost)
+        // ActiveSkill has already done the recheck for UpgradeCost. Mining speed needs its own
+        // recheck here.
+        if (profile.skill == Skill.MiningSpeed)
         {
             _Events.instance.CheckUpdateMineShaft();
         }

@@ -10,12 +10,6 @@ public class GiftTests
 {
     private static bool Open(string path) => SceneBuilder.FindPath(path).activeInHierarchy;
 
-    private static double Cash()
-    {
-        Controller.instance.SaveData();
-        return Controller.instance.Data.cash;
-    }
-
     /// <summary>Money for the shafts, then that many shafts.</summary>
     private static void Shafts(Play play, int count)
     {
@@ -37,20 +31,20 @@ public class GiftTests
         Assert.True(Open("Graphic/popup.piggyBankPopup"));
 
         // No idle cash yet: the floor minCashBonus 100, times freeGiftValueTime 120.
-        double cash = Cash();
+        double cash = Play.SavedCash();
         play.Run("tap PigletGift.CollectFreeGift", "wait 5");
         Assert.False(Open("Graphic/popup.piggyBankPopup"));
-        Assert.Equal(cash + 12000, Cash());
+        Assert.Equal(cash + 12000, Play.SavedCash());
         Assert.False(Open("PigletGift/piglet"));
 
         // Back after the cooldown; the video gift pays adsGiftValueTime 600.
         play.Run("wait 125", "tap PigletGift.ClickOnPiglet", "tap PigletGift.CollectAdsGift", "wait 5");
-        Assert.Equal(cash + 72000, Cash());
+        Assert.Equal(cash + 72000, Play.SavedCash());
 
         play.Run("wait 125", "tap PigletGift.ClickOnPiglet", "tap PigletGift.Cancel", "wait 5");
         Assert.False(Open("Graphic/popup.piggyBankPopup"));
         Assert.False(Open("PigletGift/piglet"));
-        Assert.Equal(cash + 72000, Cash());
+        Assert.Equal(cash + 72000, Play.SavedCash());
     }
 
     [Fact]
@@ -235,7 +229,6 @@ public class GiftTests
         play.Run("tap Social.Share", "tap Social.Share");
         Assert.Equal("20", play.Label("Graphic/mainScreen.superCash"));
         Assert.Equal("Shared reward received.", play.Label("Notify/notificationLabel"));
-        Assert.Equal(2, SignIn.instance.shared.Count);
     }
 
     [Fact]

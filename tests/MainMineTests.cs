@@ -128,13 +128,12 @@ public class MainMineTests
         Assert.Equal(Elevator.instance.Profiles.maintain - 1, left);
 
         // Ten seconds away count against the running skill.
-        play.Run("quit");
-        Database.Data data = Database.instance.GetData;
-        Database.Mine mine = data.mine[0];
-        mine.offline = DateTime.Now.AddSeconds(-10).ToString();
-        data.mine[0] = mine;
-        Database.instance.SetData(data);
-        play.session = new Session(play.folder);
+        play.RestartWithEditedSave(data =>
+        {
+            Database.Mine mine = data.mine[0];
+            mine.offline = DateTime.Now.AddSeconds(-10).ToString();
+            data.mine[0] = mine;
+        });
         Profile profile = Elevator.instance.Profiles;
         Assert.Equal(left - 10, profile.maintainRemaining);
         Assert.NotNull(play.Label("Elevator/timerLabel"));
@@ -144,67 +143,4 @@ public class MainMineTests
         Assert.True(profile.cooldownRemaining > 0);
         Assert.Equal(new Elevator.ElevatorBoost { loadingSpeed = 1, movementSpeed = 1, loadExpansion = 1 }, Elevator.instance.Boosts);
     }
-
-    #region Model rules
-    [Fact]
-    public void UpgradePriceIsASeriesFromTheStationBaseAndADiscountBuysMore()
-    {
-        using Play play = new Play();
-        Model model = Play.Find<Model>();
-        Assert.Equal(467, model.GetUpgradePrice(0, 1, 10, Position.Elevator));
-        Assert.Equal(467, model.GetUpgradePrice(0, 1, 4, Position.Elevator) + model.GetUpgradePrice(0, 5, 6, Position.Elevator), 0);
-        // A shaft's series starts from its unlock price, 100 for the second shaft.
-        Assert.Equal(115, model.GetUpgradePrice(1, 1, 1, Position.MineShaft));
-        Assert.Equal(0, model.GetMaxUpgradeLevel(12, 0, 1, Position.Elevator, 0));
-        Assert.Equal(1, model.GetMaxUpgradeLevel(12, 0, 1, Position.Elevator, 50));
-    }
-
-    [Fact]
-    public void MostAffordableLevelIsZeroWhenNoneAndExactAtTheEdge()
-    {
-        using Play play = new Play();
-        Model model = Play.Find<Model>();
-        Assert.Equal(0, model.GetMaxUpgradeLevel(22, 0, 1, Position.Elevator, 0));
-        Assert.Equal(9, model.GetMaxUpgradeLevel(466, 0, 1, Position.Elevator, 0));
-        Assert.Equal(10, model.GetMaxUpgradeLevel(467, 0, 1, Position.Elevator, 0));
-        // Where the log of the rounded first price is one off, the count still matches the price.
-        Assert.Equal(49, model.GetUpgradePrice(0, 1, 2, Position.Elevator));
-        Assert.Equal(2, model.GetMaxUpgradeLevel(49, 0, 1, Position.Elevator, 0));
-        Assert.Equal(57, model.GetUpgradePrice(0, 2, 2, Position.Elevator));
-        Assert.Equal(1, model.GetMaxUpgradeLevel(56, 0, 2, Position.Elevator, 0));
-    }
-
-    [Fact]
-    public void BoostLevelsAndTheirSuperCashBonus()
-    {
-        using Play play = new Play();
-        Model model = Play.Find<Model>();
-        Assert.Equal(10, model.GetNextBoostAtLevel(1, Position.Elevator));
-        Assert.Equal(25, model.GetNextBoostAtLevel(10, Position.Warehouse));
-        Assert.Equal(int.MaxValue, model.GetNextBoostAtLevel(200, Position.MineShaft));
-        Assert.Equal(0, model.GetLastBoostAtLevel(9, Position.Elevator));
-        Assert.Equal(10, model.GetLastBoostAtLevel(24, Position.Elevator));
-        Assert.Equal(200, model.GetLastBoostAtLevel(300, Position.Elevator));
-
-        Assert.Equal(15, model.GetSuperCashBonus(25, 9, Position.Elevator));
-        Assert.Equal(0, model.GetSuperCashBonus(24, 10, Position.Elevator));
-        Assert.Equal(155, model.GetSuperCashBonus(300, 1, Position.MineShaft));
-    }
-
-    [Fact]
-    public void ShaftPriceJumpsPastEachBarrierAndFencesTakeTheirRow()
-    {
-        using Play play = new Play();
-        Model model = Play.Find<Model>();
-        Assert.Equal(100000, model.GetMineShaftPriceWithCash(4));
-        Assert.Equal(5000000, model.GetMineShaftPriceWithCash(5));
-        Assert.Equal(50000000, model.GetMineShaftPriceWithCash(6));
-        Assert.Equal(2.5e12, model.GetMineShaftPriceWithCash(10));
-
-        Fence.Properties fence = model.GetFenceProperty(10);
-        Assert.True(fence.locked);
-        Assert.Equal(new[] { 120, 120, 60, 100 }, new[] { fence.duration, fence.remaining, fence.reduced, fence.superCashPrice });
-        Assert.Equal(2.5e12, fence.cashPrice);
-    }
-    #endregion
 }

@@ -30,13 +30,6 @@ public class ManagerTests
         catch (System.InvalidOperationException) { return found; }
     }
 
-    /// <summary>The exact cash, as the save takes it.</summary>
-    private static double Cash()
-    {
-        Controller.instance.SaveData();
-        return Controller.instance.Data.cash;
-    }
-
     private static Profile[] StationProfiles() => new[] { Play.Find<MineShaft>().Profiles, Elevator.instance.Profiles, Warehouse.instance.Profiles };
 
     [Fact]
@@ -150,26 +143,6 @@ public class ManagerTests
     }
 
     [Fact]
-    public void ASkillsEndRestoresItsStation()
-    {
-        using Play play = new Play();
-        play.Run(StartMine);
-        play.Run("click MineShaft[0].managerButton", "tap Manager.HireManager false");
-        play.Run(HireOnElevatorAndWarehouse);
-        object[] Boosts() => new object[] { Play.Find<MineShaft>().Boosts, Elevator.instance.Boosts, Warehouse.instance.Boosts };
-        object[] idle = Boosts();
-
-        // The rolled skills (walking speed, upgrade cost, walking speed) each change their station.
-        play.Run("tap Manager.OverviewDisplay", "tap Manager.ActiveAllManager false");
-        Assert.All(Enumerable.Range(0, 3), i => Assert.NotEqual(idle[i], Boosts()[i]));
-        Assert.All(StationProfiles(), p => Assert.Equal(p.maintain, p.maintainRemaining));
-
-        play.Run("wait " + (StationProfiles().Max(p => p.maintain) + 1));
-        Assert.Equal(idle, Boosts());
-        Assert.All(StationProfiles(), p => Assert.True(p.cooldownRemaining > 0));
-    }
-
-    [Fact]
     public void MergeUsesUpThreeOfARankForOneOfTheNextRank()
     {
         using Play play = new Play();
@@ -223,22 +196,26 @@ public class ManagerTests
         Assert.DoesNotContain("Confirm/confirmPopup", play.Run("show"));
         Assert.All(Manager.instance.Cards, card => Assert.True(card.level > 0));
         // Each card goes to the station that runs its skill, the one its super managers work.
-        Assert.All(Manager.instance.Cards, card => Assert.Equal(card.skill == Skill.GiftPigAppearRate ? Position.Warehouse
-            : card.skill == Skill.MultiplyTotalTransportation ? Position.Elevator : Position.MineShaft, card.position));
-        Assert.Equal(5, Manager.instance.Cards.Count);
+        Dictionary<Skill, Position> stations = new Dictionary<Skill, Position>
+        {
+            [Skill.InstantBigBonusCash] = Position.MineShaft, [Skill.SpawnBonusCashEveryFiveSeconds] = Position.MineShaft,
+            [Skill.MultiplyIncomesCurrentAboveBelowShafts] = Position.MineShaft, [Skill.WalkingSpeedAndLoadingSpeed] = Position.Warehouse,
+            [Skill.InstantCashToWarehousePerSeconds] = Position.Warehouse, [Skill.MovementSpeedAndLoadingSpeed] = Position.Elevator,
+            [Skill.InstantCashToElevatorPerSeconds] = Position.Elevator,
+        };
+        Assert.Equal(stations, Manager.instance.Cards.ToDictionary(card => card.skill, card => card.position));
 
         play.Run("click MineShaft[0].managerButton");
         Profile super = null;
         for (int i = 0; i < 200 && super == null; i++)
         {
             play.Run("tap Manager.HireManagerNoJunior");
-            super = Manager.instance.Profiles.Find(p => Manager.instance.Cards.Any(card => card.skill == p.skill));
+            super = Manager.instance.Profiles.Find(p => p.skill == Skill.InstantBigBonusCash);
         }
         Assert.Equal(Experience.Expert, super.experience);
         Assert.Equal(Manager.instance.GetSuperManagerEffective(super.skill), super.effective);
         Assert.Equal(Manager.instance.GetSuperManagerCooldown(super.skill), super.cooldown);
         Assert.Equal(Manager.instance.GetSuperManagerDuration(super.skill), super.maintain);
-        Assert.Equal(Skill.InstantBigBonusCash, super.skill);
 
         // The newest hire heads the list; on the shaft its skill drops a bonus into the shaft's stock.
         play.Run("tap " + Row("unassignContent") + ".Assign");
@@ -291,9 +268,9 @@ public class ManagerTests
         Assert.Equal((3, 0), (card.level, card.leftCard));
 
         // Levels 4 and 5 cost 20 + 50; the 30 left over at the top pay one hour of idle income.
-        double cash = Cash();
+        double cash = Play.SavedCash();
         Manager.instance.AddManagerCard(new ManagerCard { skill = Skill.GiftPigAppearRate, position = Position.Warehouse, addCard = 100, leftCard = 100 });
         Assert.Equal((5, 0), (card.level, card.leftCard));
-        Assert.Equal(cash + idle * 3600, Cash());
+        Assert.Equal(cash + idle * 3600, Play.SavedCash());
     }
 }

@@ -5,22 +5,15 @@ using Xunit;
 
 public class MissionTests
 {
-    /// <summary>Quits, changes the save as a test needs and starts again on it.</summary>
-    private static void Restart(Play play, Action<Database.Data> change)
-    {
-        play.Run("quit");
-        Database.Data data = Database.instance.GetData;
-        data.mission = true;
-        change(data);
-        Database.instance.SetData(data);
-        play.session = new Session(play.folder);
-    }
-
     /// <summary>Starts again on a running quest, as a quit in the middle of a mission leaves it.</summary>
     private static void Resume(Play play, MissionTYPE type)
     {
-        Restart(play, data => data.quest = new DailyMission.Properties { missionTYPE = type, cashBonus = 1000, superCashBonus = 5,
-            currentMissionTime = DateTime.Now.ToString(), lastMissionTime = string.Empty, missionState = MissionState.OnGoing });
+        play.RestartWithEditedSave(data =>
+        {
+            data.mission = true;
+            data.quest = new DailyMission.Properties { missionTYPE = type, cashBonus = 1000, superCashBonus = 5,
+                currentMissionTime = DateTime.Now.ToString(), lastMissionTime = string.Empty, missionState = MissionState.OnGoing };
+        });
     }
 
     private static bool Shown(string path)
@@ -219,8 +212,9 @@ public class MissionTests
     public void TheNextMissionIsOfferedOnlyADayAfterTheLastOneStarted()
     {
         using Play play = new Play();
-        Restart(play, data =>
+        play.RestartWithEditedSave(data =>
         {
+            data.mission = true;
             data.quest.missionState = MissionState.Complete;
             data.quest.lastMissionTime = DateTime.Now.AddHours(-23).AddSeconds(-30).ToString();
         });
@@ -230,7 +224,7 @@ public class MissionTests
         play.Run("tap DailyMission.AcceptMission");
         Assert.Equal("Game", Engine.sceneName);
 
-        Restart(play, data => data.quest.lastMissionTime = DateTime.Now.AddHours(-24).ToString());
+        play.RestartWithEditedSave(data => data.quest.lastMissionTime = DateTime.Now.AddHours(-24).ToString());
         play.Run("tap DailyMission.DailyMissionDisplay");
         Assert.Equal("Intermediate", play.Label("Graphic/popup.dailyMissionPopup/missionLabel"));
         Assert.Null(play.Label("Graphic/popup.dailyMissionPopup/timerLabel"));

@@ -37,6 +37,23 @@ public sealed class Play : IDisposable
         session = new Session(folder);
     }
 
+    /// <summary>Quits, changes the save as an older run or a data folder edited by hand would leave it, and starts again.</summary>
+    public void RestartWithEditedSave(Action<Database.Data> edit)
+    {
+        Run("quit");
+        Database.Data data = Database.instance.GetData;
+        edit(data);
+        Database.instance.SetData(data);
+        session = new Session(folder);
+    }
+
+    /// <summary>The exact cash of the main mine, as the save takes it (labels round it).</summary>
+    public static double SavedCash()
+    {
+        Controller.instance.SaveData();
+        return Controller.instance.Data.cash;
+    }
+
     /// <summary>The text of the active label at this path.</summary>
     public string Label(string path)
     {

@@ -10,16 +10,6 @@ public class SaveTests
     private const string OfflineTime = "Graphic/popup.collectPopup/collectPopup.offlineTime";
     private const string RecollectCash = "Graphic/popup.recollectPopup/recollectPopup.storageCash";
 
-    /// <summary>Quits, lets edit change the save as a data folder prepared by hand would, and starts again.</summary>
-    private static void EditSave(Play play, Action<Database.Data> edit)
-    {
-        play.Run("quit");
-        Database.Data data = Database.instance.GetData;
-        edit(data);
-        Database.instance.SetData(data);
-        play.session = new Session(play.folder);
-    }
-
     private static string Stamp(int secondsAgo)
     {
         return DateTime.Now.AddSeconds(-secondsAgo).ToString();
@@ -35,7 +25,7 @@ public class SaveTests
         play.Run("tap Controller.UnlockMineShaftWithCash");
         Model model = Play.Find<Model>();
 
-        EditSave(play, data =>
+        play.RestartWithEditedSave(data =>
         {
             Database.Mine mine = data.mine[0];
             MineShaft.Properties shaft = mine.mineShaft[0];
@@ -70,7 +60,7 @@ public class SaveTests
     public void ContinueBringsBackTheMineAsItWasLeft()
     {
         using Play play = new Play();
-        EditSave(play, data => data.cash = 1e7);
+        play.RestartWithEditedSave(data => data.cash = 1e7);
 
         for (int i = 0; i < 5; i++)
             play.Run("tap Controller.UnlockMineShaftWithCash");
@@ -201,7 +191,7 @@ public class SaveTests
         Assert.Equal("2h 00m", play.Label(OfflineTime));
         Assert.Equal("720K", play.Label(OfflineCash));
 
-        EditSave(play, data =>
+        play.RestartWithEditedSave(data =>
         {
             Database.Mine mine = data.mine[0];
             mine.offline = Stamp(50);

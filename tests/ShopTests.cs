@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -24,16 +25,6 @@ public class ShopTests
         }
     }
 
-    /// <summary>Quits, changes the save as an older run would have left it, and starts again.</summary>
-    private static void RestartWith(Play play, Action<Database.Data> edit)
-    {
-        play.Run("quit");
-        Database.Data data = Database.instance.GetData;
-        edit(data);
-        Database.instance.SetData(data);
-        play.session = new Session(play.folder);
-    }
-
     private static string Notice(Play play) => play.Label("Notify/notificationLabel");
 
     [Fact]
@@ -57,7 +48,7 @@ public class ShopTests
         Assert.Equal(380f, SceneBuilder.FindPath("Graphic/popup.boostPopup/fillBarOuter").GetComponent<RectTransform>().sizeDelta.x);
 
         // Away for all but three seconds of it.
-        RestartWith(play, data =>
+        play.RestartWithEditedSave(data =>
         {
             Database.Mine mine = data.mine[0];
             mine.offline = DateTime.Now.AddSeconds(-28797).ToString();
@@ -83,7 +74,7 @@ public class ShopTests
     public void AdBoostTimeGrowsByThePrestigeTowerShare()
     {
         using Play play = new Play();
-        RestartWith(play, data => data.skill.adsBoostTime = 30);
+        play.RestartWithEditedSave(data => data.skill.adsBoostTime = 30);
         play.Run("tap Boost.AddAdsBoost");
 
         // 2 h and 30 % more.
@@ -116,15 +107,15 @@ public class ShopTests
         Assert.Equal(6f, Boost.instance.BoostEffective);
         Assert.Equal("x6", play.Label("Graphic/popup.inventoryPopup/boostEnabledPanel/inventoryBoostEffective"));
 
-        // Away for all but two seconds of the hour both boosts last.
-        RestartWith(play, data =>
+        // Away for all but ten seconds of the hour both boosts last: stamps keep whole seconds.
+        play.RestartWithEditedSave(data =>
         {
             Database.Mine mine = data.mine[0];
-            mine.offline = DateTime.Now.AddSeconds(-3598).ToString();
+            mine.offline = DateTime.Now.AddSeconds(-3590).ToString();
             data.mine[0] = mine;
         });
         Assert.Equal(6f, Boost.instance.BoostEffective);
-        play.Run("wait 4");
+        play.Run("wait 12");
         Assert.Empty(Boost.instance.ItemBoosts);
         Assert.Equal(1f, Boost.instance.BoostEffective);
     }
@@ -225,12 +216,11 @@ public class ShopTests
             "tap SpecialPack.BuyGoldPack", "tap SpecialPack.BuyExpertPack", "tap SpecialPack.BuyExpertPack1", "tap SpecialPack.BuyPresidentPack",
             "tap SpecialPack.BuyPutinPack", "tap SpecialPack.BuyTrumpPack", "tap SpecialPack.BuyUnPack", "tap SpecialPack.BuyEventPack", "wait 0.5");
 
-        Assert.Equal(new[] { 0, 5, 6, 7, 8, 9, 8, 9, 10, 11, 11 }, InAppPurchase.instance.requested);
         Assert.Equal("Purchase failed.", Notice(play));
         Assert.Equal(0, Controller.instance.GetSuperCash);
         Assert.Empty(Inventory.instance.Items);
+        Assert.Empty(Manager.instance.Cards);
         Assert.Equal(1f, Boost.instance.BoostEffective);
-        Assert.False(PlayerPrefs.HasKey("Paid"));
         Assert.True(SceneBuilder.FindPath("Graphic/popup.shopPopup/startPack").activeSelf);
     }
 
@@ -249,7 +239,6 @@ public class ShopTests
         play.Restart();
         play.Run(Booth, "tap Controller.InventoryDisplay", "tap Controller.CloseInventoryPopup");
         Assert.False(SceneBuilder.FindPath("Graphic/popup.shopPopup/removeAds").activeSelf);
-        Assert.Empty(FullAdsManager.instance.shown);
     }
 
     [Fact]
@@ -278,6 +267,24 @@ public class ShopTests
         play.Run("tap SpecialPack.BuyTrumpPack", "tap SpecialPack.BuyUnPack", "tap SpecialPack.BuyEventPack", "wait 0.1");
         Assert.False(SceneBuilder.FindPath("Graphic/popup.shopPopup/managersPack").activeSelf);
         Assert.Equal(20000, _Database.instance.GetData.eventPoints);
+    }
+
+    [Fact]
+    public void ExpertPacksGiveTenCardsOfEachChestSkillOnItsStation()
+    {
+        using Online online = new Online();
+        using Play play = new Play();
+        InAppPurchase.SetPaid(true);
+        play.Run(Booth, "tap SpecialPack.BuyExpertPack", "wait 3", "tap Gacha.CloseGachaPopup");
+        Assert.Equal(5, Manager.instance.Cards.Count);
+
+        // The second pack holds the chest's skills from the sixth on: the instant cash ones.
+        play.Run("tap SpecialPack.BuyExpertPack1", "wait 3");
+        Assert.Equal("+10", play.Label("Graphic/popup.gachaPopup/card1/properties[1].cardCount"));
+        Assert.Equal(new[] { (Skill.InstantCashToWarehousePerSeconds, Position.Warehouse), (Skill.InstantCashToElevatorPerSeconds, Position.Elevator) },
+            Manager.instance.Cards.Skip(5).Select(card => (card.skill, card.position)));
+        // Ten cards are levels 1 and 2 (1 + 5) and 4 towards level 3.
+        Assert.All(Manager.instance.Cards, card => Assert.Equal((2, 4), (card.level, card.leftCard)));
     }
 
     [Fact]

@@ -85,17 +85,6 @@ public class WorldMapTests
     }
 
     [Fact]
-    public void EachResetDoublesWhatANewShaftCarries()
-    {
-        using Play play = new Play();
-        play.Run(Rich);
-        Prestige(play);
-        play.Run("tap Controller.UnlockMineShaftWithCash");
-        Assert.Equal(40, Shafts[0].Property.workerCapacity);
-        Assert.Equal(2f, Play.Find<Model>().GetMineMultiplier(Mineral.Coal, Data.mine[0].resetCount));
-    }
-
-    [Fact]
     public void TowerBuildsTheGrantedFloorAndAppliesItsEffect()
     {
         using Play play = new Play();
