@@ -47,6 +47,13 @@ public sealed class Play : IDisposable
         session = new Session(folder);
     }
 
+    /// <summary>The test's own set-up: cash and super cash added to the main mine, which no button of the game does.</summary>
+    public static void Give(double cash, int superCash = 0)
+    {
+        Controller.instance.SetCash(cash);
+        Controller.instance.SetSuperCash(superCash);
+    }
+
     /// <summary>The exact cash of the main mine, as the save takes it (labels round it).</summary>
     public static double SavedCash()
     {
