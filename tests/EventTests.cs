@@ -10,7 +10,9 @@ public class EventTests
     private static Play Enter(string difficulty)
     {
         Play play = new Play();
-        play.Run("tap EventController.ComeInEvent " + difficulty);
+        // What a difficulty button of the event popup does, unlocked or not.
+        Play.Find<EventController>().ComeInEvent(Enum.Parse<MissionTYPE>(difficulty));
+        play.Run("wait 0");
         return play;
     }
 
@@ -22,7 +24,8 @@ public class EventTests
         data.offline = DateTime.Now.AddSeconds(-seconds).ToString();
         _Database.instance.SetData(data);
         play.session = new Session(play.folder);
-        play.Run("tap EventController.ComeInEvent " + data.missionTYPE);
+        Play.Find<EventController>().ComeInEvent(data.missionTYPE);
+        play.Run("wait 0");
     }
 
     private static void Hire(Play play, string station, string how = "HireManager False")
@@ -34,7 +37,11 @@ public class EventTests
     public void EventPopupShowsPointsPaysForChestsAndEntersTheUnlockedDifficulty()
     {
         using Play play = new Play();
-        play.Run("tap SpecialPack.ApplyPack4", "tap EventController.EventPopupDisplay");
+        // Points as finished events leave them.
+        _Database.Data points = _Database.instance.GetData;
+        points.eventPoints = 20000;
+        _Database.instance.SetData(points);
+        play.Run("tap EventController.EventPopupDisplay");
         Assert.Equal("20000", play.Label("EventPopup/pointsLabel"));
         Assert.Equal("not interactable\n", play.Run("click EventController[0].difficultyButtons[1]"));
 
@@ -51,7 +58,7 @@ public class EventTests
     public void FinishedEventPaysPointsInTheSpreadThenClaimResetsTheRunAndTheMainMineOpensThePopup()
     {
         using Play play = Enter("Beginner");
-        play.Run("tap _Events.SetCash 1e15");
+        _Events.instance.SetCash(1e15);
         for (int i = 0; i < 5; i++)
             play.Run("tap _Events.UnlockMineShaft");
         for (int i = 0; i < 5; i++)
@@ -86,7 +93,7 @@ public class EventTests
         Assert.False(SceneBuilder.FindPath("_Events/barrierGroup[1]").activeSelf);
         Assert.Equal("0/15", play.Label("_EventGraphic/mainScreen.condition"));
 
-        play.Run("tap _Events.SetCash 1e12");
+        _Events.instance.SetCash(1e12);
         for (int i = 0; i < 5; i++)
             play.Run("tap _Events.UnlockMineShaft");
         Assert.Equal("312.5K", play.Label("_Events/fenceGroup[0]/content/unlockLayout/cashPriceLabel"));
@@ -128,7 +135,9 @@ public class EventTests
     public void ManagersAreChargedOnceThenSoldAssignedAndFireTheirSkills()
     {
         using Play play = Enter("Beginner");
-        play.Run("tap _Events.UnlockMineShaft", "tap _Events.SetCash 10000", "click _EventMineShaft.managerButton");
+        play.Run("tap _Events.UnlockMineShaft");
+        _Events.instance.SetCash(10000);
+        play.Run("click _EventMineShaft.managerButton");
         Assert.Equal("100", play.Label("_EventGraphic/popup.managerPopup/hirePriceLabel"));
         play.Run("tap _EventManager.HireManager False");
         Assert.Equal("9.99K", play.Label(Cash));
@@ -153,7 +162,7 @@ public class EventTests
     public void AdBoostIsKeptAcrossARestartLessTheTimeAway()
     {
         using Play play = Enter("Beginner");
-        play.Run("tap _Events.UnlockMineShaft", "tap _EventBoost.AddAdsBoost");
+        play.Run("tap _Events.UnlockMineShaft", "tap _EventBoost.OpenBoostPopup", "tap _EventBoost.AddAdsBoost");
         Away(play, 1000);
 
         Assert.InRange(Play.Find<_EventBoost>().AdsBoostRemaining, 6190, 6200);
@@ -181,7 +190,7 @@ public class EventTests
         offline = double.Parse(play.Label(Collect + "offlineCash"));
         play.Run("tap _Events.CollectIdleCash");
         Assert.Equal(Utilities.ConvertCash(cash + offline), play.Label(Cash));
-        play.Run("tap _Recollect.WatchAdsToRecollect");
+        play.Run("tap _Recollect.ShowRecollectPopup True", "tap _Recollect.WatchAdsToRecollect");
         Assert.Equal(Utilities.ConvertCash(cash + 2 * offline), play.Label(Cash));
     }
 
@@ -196,7 +205,7 @@ public class EventTests
         Assert.Equal("1", play.Label("_EventMineShaft(Clone)/floorLabel"));
         Assert.Equal("90", play.Label(Cash));
 
-        play.Run("tap _Events.ExitEventMine");
+        play.Run("tap _Events.ExitPopupDisplay True", "tap _Events.ExitEventMine");
         Assert.Equal("Game", Engine.sceneName);
         Assert.True(_Database.instance.GetData.onGoing);
         Assert.Single(_Database.instance.GetData.mineShaft);

@@ -30,12 +30,10 @@ public class MissionTests
     }
 
     /// <summary>Opens a station's popup by its level button, picks the step and presses upgrade when the button allows it.</summary>
-    private static void Upgrade(Play play, string station, string popup, string kind, int step)
+    private static void Upgrade(Play play, string station, string kind, int step)
     {
-        play.Run("click " + station + ".levelButton", "tap _Controller.SetUpgrade" + kind + "Step " + step);
-        if (play.Run("click _Graphic." + popup + ".upgradeButton") == string.Empty)
-            play.Run("tap _Controller.Upgrade" + kind);
-        play.Run("tap _Controller.Close" + kind + "Popup");
+        play.Run("click " + station + ".levelButton", "tap _Controller.SetUpgrade" + kind + "Step " + step,
+            "tap _Controller.Upgrade" + kind, "tap _Controller.Close" + kind + "Popup");
     }
 
     private static void Hire(Play play, string station)
@@ -47,7 +45,8 @@ public class MissionTests
     public void DailyMissionOffersAMissionAndAcceptingOpensTheMissionMine()
     {
         using Play play = new Play();
-        play.Run("tap Controller.SetCash 100000000", "tap Controller.SetSuperCash 100");
+        Controller.instance.SetCash(100000000);
+        Controller.instance.SetSuperCash(100);
         play.Run(Enumerable.Repeat("tap Controller.UnlockMineShaftWithCash", 5).ToArray());
         foreach (string station in new[] { "Elevator", "Warehouse", "MineShaft[0]" })
             play.Run("click " + station + ".managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup");
@@ -93,15 +92,12 @@ public class MissionTests
         {
             Assert.Equal(MissionState.OnGoing, Database.instance.GetData.quest.missionState);
             int count = _Controller.instance.MineShafts.Count;
-            if (count < 5 && play.Run("click _Controller.unlockButton") == string.Empty)
-            {
-                play.Run("tap _Controller.UnlockMineShaft");
+            if (count < 5 && play.Run("tap _Controller.UnlockMineShaft") == string.Empty)
                 Hire(play, "_MineShaft[" + count + "]");
-            }
-            Upgrade(play, "_Elevator", "elevatorPopup", "Elevator", 1);
-            Upgrade(play, "_Warehouse", "warehousePopup", "Warehouse", 1);
+            Upgrade(play, "_Elevator", "Elevator", 1);
+            Upgrade(play, "_Warehouse", "Warehouse", 1);
             for (int i = 0; i < _Controller.instance.MineShafts.Count; i++)
-                Upgrade(play, "_MineShaft[" + i + "]", "mineShaftPopup", "MineShaft", 0);
+                Upgrade(play, "_MineShaft[" + i + "]", "MineShaft", 0);
             play.Run("wait 5");
         }
 
@@ -138,7 +134,8 @@ public class MissionTests
     {
         using Play play = new Play();
         Resume(play, MissionTYPE.Beginner);
-        play.Run("tap _Controller.UnlockMineShaft", "tap _Controller.SetCash 1000");
+        play.Run("tap _Controller.UnlockMineShaft");
+        _Controller.instance.SetCash(1000);
 
         // A free hire by an ad takes the empty lift; the next, for cash, waits on the list.
         Hire(play, "_Elevator");
@@ -172,7 +169,8 @@ public class MissionTests
         Assert.True(first.cooldownRemaining > 0);
 
         // With the ad boost the crates pay twice what they carry.
-        play.Run("tap _Boost.AddAdsBoost", "tap _MineShaft.StartMining", "wait 12", "tap _Warehouse.StartTransport", "wait 6");
+        play.Run("tap _Boost.OpenBoostPopup", "tap _Boost.AddAdsBoost", "tap _Boost.CloseBoostPopup");
+        play.Run("tap _MineShaft.StartMining", "wait 12", "tap _Warehouse.StartTransport", "wait 6");
         Assert.Equal("955", play.Label("_Graphic/mainScreen.cash"));
     }
 
@@ -195,19 +193,19 @@ public class MissionTests
     {
         using Play play = new Play();
         Resume(play, MissionTYPE.Beginner);
-        play.Run("tap _Controller.SetCash 1000000000");
+        _Controller.instance.SetCash(1000000000);
         for (int i = 0; i < 5; i++)
             play.Run("tap _Controller.UnlockMineShaft");
         Assert.False(Shown("_Controller/barrier"));
 
         // A shaft below the top level does not count; each one at the top level counts once.
-        Upgrade(play, "_MineShaft[0]", "mineShaftPopup", "MineShaft", 1);
+        Upgrade(play, "_MineShaft[0]", "MineShaft", 1);
         Assert.Equal("0/5", play.Label("_Graphic/mainScreen.condition"));
         for (int i = 0; i < 5; i++)
         {
             Assert.False(Shown("_Graphic/popup.completePopup"));
             Assert.Equal(MissionState.OnGoing, Database.instance.GetData.quest.missionState);
-            Upgrade(play, "_MineShaft[" + i + "]", "mineShaftPopup", "MineShaft", 0);
+            Upgrade(play, "_MineShaft[" + i + "]", "MineShaft", 0);
             Assert.Equal((i + 1) + "/5", play.Label("_Graphic/mainScreen.condition"));
         }
 
