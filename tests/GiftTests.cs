@@ -13,7 +13,7 @@ public class GiftTests
     /// <summary>Money for the shafts, then that many shafts.</summary>
     private static void Shafts(Play play, int count)
     {
-        play.Run("tap Controller.SetCash 1000000000");
+        Play.Give(1000000000);
         for (int i = 0; i < count; i++)
             play.Run("tap Controller.UnlockMineShaftWithCash");
     }
@@ -52,10 +52,14 @@ public class GiftTests
     {
         using Play play = new Play();
         Shafts(play, 3);
-        play.Run("wait 31");
 
-        for (int i = 0; i < 3; i++)
-            play.Run("tap PigletGift.WatchAdsToGetSuperCash");
+        // A flight offers super cash on some rolls; three of its videos use the offer up.
+        for (int flight = 0; Controller.instance.GetSuperCash < 15; flight++)
+        {
+            Assert.True(flight < 40);
+            play.Run(flight == 0 ? "wait 31" : "wait 130", "tap PigletGift.ClickOnPiglet");
+            play.Run(Open("Graphic/popup.piggyBankPopup/superCashLayour") ? "tap PigletGift.WatchAdsToGetSuperCash" : "tap PigletGift.Cancel");
+        }
         Assert.Equal("15", play.Label("Graphic/mainScreen.superCash"));
 
         // Whatever the roll, the next flights offer cash only.
@@ -125,7 +129,9 @@ public class GiftTests
     {
         using Play play = new Play();
         // A trip to another mine in the first session is no second session.
-        play.Run("tap DailyGifts.Claim", "tap Controller.SetCash 5000000", "tap Controller.UnlockMine 1", "wait 1");
+        play.Run("tap DailyGifts.Claim");
+        Play.Give(5000000);
+        play.Run("tap WorldMap.OpenWorldMap", "click WorldMap[0].mines[1].unlockButton", "wait 1");
         Assert.False(Open("Graphic/popup.starterPack"));
         Assert.False(Open("SpecialPack/buttonHotDeal"));
 
@@ -173,7 +179,7 @@ public class GiftTests
     public void MuteStateIsRestoredOnStart()
     {
         using Play play = new Play();
-        play.Run("tap Sound.MuteMusic", "tap Sound.Subscribe");
+        play.Run("tap Controller.SettingDisplay", "tap Sound.MuteMusic", "tap Sound.Subscribe");
         play.Restart();
 
         play.Run("tap DailyGifts.CloseDailyGiftPopup", "tap Controller.SettingDisplay");
@@ -198,7 +204,7 @@ public class GiftTests
         Assert.Equal(1, Play.Find<Rating>().Rated);
 
         // Asked again from the settings, a lower rate gets the feedback layout.
-        play.Run("tap Sound.OpenRate", "tap Rating.Rate 3", "wait 1");
+        play.Run("tap Controller.SettingDisplay", "tap Sound.OpenRate", "tap Rating.Rate 3", "wait 1");
         Assert.True(Open("Graphic/popup.ratingPopup/notGoodLayout"));
         Assert.Single(Engine.openedUrls);
 
@@ -216,7 +222,7 @@ public class GiftTests
     public void SocialLogsInAndRewardsTheFirstShare()
     {
         using Play play = new Play();
-        play.Run("tap DailyGifts.CloseDailyGiftPopup", "tap Social.OpenSocialPopup");
+        play.Run("tap DailyGifts.CloseDailyGiftPopup", "tap Controller.SettingDisplay", "tap Social.OpenSocialPopup");
         Assert.True(Open("Graphic/popup.socialPopup"));
         Assert.Equal("You aren't logged in.", play.Label("Graphic/popup.socialPopup/userName"));
         Assert.False(Open("Graphic/popup.socialPopup/shareButton"));

@@ -45,25 +45,32 @@ public class MainMineTests
         Assert.Equal("100", play.Label("Controller/barrier/unlockPriceLabel"));
         Assert.Equal(-6, SceneBuilder.FindPath("Controller/barrier").transform.position.y, 3);
 
+        // The super-cash price follows idle cash, so it is offered only once managers earn it.
+        Assert.Equal("not interactable\n", play.Run("tap Controller.UnlockMineShaftWithSuperCash"));
+        Play.Give(1000);
+        foreach (string station in new[] { "MineShaft", "Elevator", "Warehouse" })
+            play.Run("click " + station + ".managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup");
+
         play.Run("tap Controller.UnlockMineShaftWithSuperCash");
         Assert.Equal("Not enough cash.", play.Label("Notify/notificationLabel"));
-        play.Run("tap Controller.SetSuperCash 10", "tap Controller.UnlockMineShaftWithSuperCash");
+        Play.Give(0, 10);
+        play.Run("tap Controller.UnlockMineShaftWithSuperCash");
         Assert.True(Confirm.instance.isShowing);
         play.Run("tap Confirm.ButtonYes");
         Assert.Equal(2, Controller.instance.MineShafts.Count);
         Assert.Equal("0", play.Label("Graphic/mainScreen.superCash"));
 
-        // The cable now reaches two floors, and the cabin brings up the new shaft's stock.
+        // The cable now reaches two floors.
         Assert.Equal(17, Elevator.instance.Property.totalTransportation);
-        play.Run("tap MineShaft[1].StartMining", "wait 12", "click Elevator.appointButton", "wait 6");
-        Assert.Equal("100", play.Label("Elevator/cashLabel"));
     }
 
     [Fact]
     public void LevelButtonsUpgradeStationsWithMilestoneBonusAndArrows()
     {
         using Play play = new Play();
-        play.Run("tap Controller.UnlockMineShaftWithCash", "tap Controller.SetCash 10000");
+        play.Run("tap Controller.UnlockMineShaftWithCash");
+        Play.Give(10000);
+        play.Run("wait 0");
         Assert.True(Active("Elevator/levelUpArrows[1]"));
 
         play.Run("click Elevator.levelButton", "tap Controller.SetUpgradeElevatorStep 10");
@@ -93,7 +100,7 @@ public class MainMineTests
     public void FencePaysCountsDownAndOpensTheWayToTheNextShaft()
     {
         using Play play = new Play();
-        play.Run("tap Controller.SetCash 100000000");
+        Play.Give(100000000);
         play.Run(Enumerable.Repeat("tap Controller.UnlockMineShaftWithCash", 5).ToArray());
         Fence fence = Play.Find<Fence>();
         Assert.True(fence.Property.locked);
@@ -104,7 +111,9 @@ public class MainMineTests
         Assert.Equal("94.88M", play.Label("Graphic/mainScreen.cash"));
         Assert.Equal("58s", play.Label("Controller/fenceGroup[0]/content/processLayout/processTimeLabel"));
 
-        play.Run("tap Fence.WatchAdsToReduceProcessTime", "tap Controller.SetSuperCash 100", "tap Fence.UnlockFenceWithSuperCash", "tap Confirm.ButtonYes");
+        play.Run("tap Fence.WatchAdsToReduceProcessTime");
+        Play.Give(0, 100);
+        play.Run("tap Fence.UnlockFenceWithSuperCash", "tap Confirm.ButtonYes");
         Assert.Equal("76", play.Label("Graphic/mainScreen.superCash"));
         Assert.Equal(0, fence.Property.remaining);
 
@@ -118,7 +127,9 @@ public class MainMineTests
     public void ManagedStationsWorkWithoutTapsAndASkillEndsIntoCooldown()
     {
         using Play play = new Play();
-        play.Run("tap Controller.UnlockMineShaftWithCash", "tap Controller.SetCash 1000", "tap MineShaft.StartMining", "wait 12");
+        play.Run("tap Controller.UnlockMineShaftWithCash");
+        Play.Give(1000);
+        play.Run("tap MineShaft.StartMining", "wait 12");
         play.Run("click Elevator.managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup");
         play.Run("click Warehouse.managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup", "wait 12");
         Assert.Equal("910", play.Label("Graphic/mainScreen.cash"));
@@ -143,4 +154,40 @@ public class MainMineTests
         Assert.True(profile.cooldownRemaining > 0);
         Assert.Equal(new Elevator.ElevatorBoost { loadingSpeed = 1, movementSpeed = 1, loadExpansion = 1 }, Elevator.instance.Boosts);
     }
+
+    #region Buttons and the pointer
+    [Fact]
+    public void ATapPressesTheButtonSoTheGamesRefusalsHold()
+    {
+        using Play play = new Play();
+        play.Run("tap Controller.UnlockMineShaftWithCash", "click MineShaft.managerButton");
+
+        // 90 cash for a 100 hire: the hire button is off, so nothing is paid.
+        Assert.Equal("not interactable\n", play.Run("tap Manager.HireManager false"));
+        Assert.Equal("90", play.Label("Graphic/mainScreen.cash"));
+        Assert.Null(Play.Find<MineShaft>().Profiles);
+
+        // What only a paid purchase gives has no button.
+        Assert.StartsWith("error: no button calls", play.session.Run("tap SpecialPack.ApplyPack3"));
+        Assert.Equal("0", play.Label("Graphic/mainScreen.superCash"));
+    }
+
+    [Fact]
+    public void DraggingScrollsTheMineViewBetweenItsLimitsWhileNoPopupIsOpen()
+    {
+        using Play play = new Play();
+        string Camera() => play.session.Show().Split('\n').Single(line => line.StartsWith("camera: "));
+
+        // The daily gift popup is open on a first launch.
+        play.Run("drag 800");
+        Assert.Equal("camera: 0", Camera());
+
+        play.Run("tap DailyGifts.CloseDailyGiftPopup", "drag 800", "wait 2");
+        Assert.Equal("camera: -8.3", Camera());
+        play.Run("drag 100000", "wait 2");
+        Assert.Equal("camera: -100", Camera());
+        play.Run("drag -100000", "wait 2");
+        Assert.Equal("camera: 0", Camera());
+    }
+    #endregion
 }

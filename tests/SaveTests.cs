@@ -67,7 +67,7 @@ public class SaveTests
         play.Run("click MineShaft[0].levelButton", "tap Controller.UpgradeMineShaft", "tap Controller.CloseMineShaftPopup",
             "click MineShaft[0].managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup",
             "wait 12", "click Elevator.appointButton", "wait 11",
-            "tap MineShaft[0].ManagerSkill false", "tap Boost.AddAdsBoost", "tap Fence.UnlockFence", "wait 3");
+            "tap MineShaft[0].ManagerSkill false", "tap Boost.OpenBoostPopup", "tap Boost.AddAdsBoost", "tap Boost.CloseBoostPopup", "tap Fence.UnlockFence", "wait 3");
 
         string cash = play.Label(CashLabel);
         int superCash = Controller.instance.GetSuperCash;

@@ -27,6 +27,23 @@ public class ShopTests
 
     private static string Notice(Play play) => play.Label("Notify/notificationLabel");
 
+    /// <summary>A run whose paid starter pack gave three stacks of three boosts, x2, x4 and x10 for an hour.</summary>
+    private static Play StarterPackBought()
+    {
+        Play play = new Play();
+        InAppPurchase.SetPaid(true);
+        using (new Online())
+            play.Run(Booth, "tap SpecialPack.BuyStartPack", "wait 0.1", "tap Shop.CloseShop");
+        return play;
+    }
+
+    /// <summary>The expert pack offers, as a hire by video or a chest bought with super cash leads to them.</summary>
+    private static void OfferExpertPacks()
+    {
+        Play.Find<Graphic>().ShowPopup(true, Graphic.Dialog.ExpertPack1);
+        Play.Find<Graphic>().ShowPopup(true, Graphic.Dialog.ExpertPack2);
+    }
+
     [Fact]
     public void AdBoostAddsItsTimeUpToTheCapAndCountsDown()
     {
@@ -63,7 +80,7 @@ public class ShopTests
     public void AdBoostMultipliesWhatTheWarehousePaysIn()
     {
         using Play play = new Play();
-        play.Run("tap Boost.AddAdsBoost", "tap Controller.UnlockMineShaftWithCash", "tap MineShaft.StartMining", "wait 12",
+        play.Run("tap Boost.OpenBoostPopup", "tap Boost.AddAdsBoost", "tap Boost.CloseBoostPopup", "tap Controller.UnlockMineShaftWithCash", "tap MineShaft.StartMining", "wait 12",
             "click Elevator.appointButton", "wait 3", "click Warehouse.appointButton", "wait 8");
 
         // 100 - 10 for the shaft + twice the shaft's 20.
@@ -75,7 +92,7 @@ public class ShopTests
     {
         using Play play = new Play();
         play.RestartWithEditedSave(data => data.skill.adsBoostTime = 30);
-        play.Run("tap Boost.AddAdsBoost");
+        play.Run("tap Boost.OpenBoostPopup", "tap Boost.AddAdsBoost");
 
         // 2 h and 30 % more.
         Assert.Equal("2h 36m", play.Label("Boost/boostRemaining"));
@@ -86,7 +103,7 @@ public class ShopTests
     {
         using Play play = new Play();
         MyAdvertisement.instance.failVideos = true;
-        play.Run("tap Boost.AddAdsBoost");
+        play.Run("tap Boost.OpenBoostPopup", "tap Boost.AddAdsBoost");
 
         Assert.Equal(0, Boost.instance.AdsBoostRemaining);
         Assert.Equal("No video rewarded.", Notice(play));
@@ -95,8 +112,8 @@ public class ShopTests
     [Fact]
     public void InventoryListsItemsAndUsingOneStartsItsBoostUntilItRunsOut()
     {
-        using Play play = new Play();
-        play.Run("tap SpecialPack.ApplyPack3", "tap Controller.InventoryDisplay");
+        using Play play = StarterPackBought();
+        play.Run("tap Controller.InventoryDisplay");
         string shown = play.session.Show();
         Assert.Contains("x10 income", shown);
         Assert.Contains("InventoryItem(Clone)/InventoryItem[3]: 3", shown);
@@ -123,12 +140,13 @@ public class ShopTests
     [Fact]
     public void ItemAdForeverAndIdleBoostsMultiply()
     {
-        using Play play = new Play();
-        play.Run("tap SpecialPack.ApplyPack3", "tap Inventory.UseItem 0", "tap Inventory.UseItem 1", "tap Boost.AddAdsBoost");
+        using Play play = StarterPackBought();
+        play.Run("tap Controller.InventoryDisplay", "tap Inventory.UseItem 0", "tap Inventory.UseItem 1", "tap Boost.OpenBoostPopup", "tap Boost.AddAdsBoost");
         // (2 + 4) items times the x2 ad.
         Assert.Equal(12f, Boost.instance.BoostEffective);
 
-        play.Run("tap SpecialPack.ApplyPack1");
+        using (new Online())
+            play.Run(Booth, "tap SpecialPack.BuyPurplePack", "wait 0.1");
         // The purple pack's forever x2 multiplies the rest; its idle x2 is for offline cash only.
         Assert.Equal(24f, Boost.instance.BoostEffective);
         Assert.Equal("x24", play.Label("Boost/boostTotalLabel"));
@@ -143,7 +161,8 @@ public class ShopTests
         Assert.Equal("Not enough cash.", Notice(play));
         Assert.False(Confirm.instance.isShowing);
 
-        play.Run("tap Controller.SetSuperCash 300", "tap Shop.SelectProduct 0");
+        Play.Give(0, 300);
+        play.Run("tap Shop.SelectProduct 0");
         Assert.True(Confirm.instance.isShowing);
         play.Run("tap Confirm.ButtonYes");
         Item item = Assert.Single(Inventory.instance.Items);
@@ -212,6 +231,7 @@ public class ShopTests
     {
         using Online online = new Online();
         using Play play = new Play();
+        OfferExpertPacks();
         play.Run(Booth, "tap Shop.BuySuperCash 0", "tap Shop.RemoveAds", "tap SpecialPack.BuyStartPack", "tap SpecialPack.BuyPurplePack",
             "tap SpecialPack.BuyGoldPack", "tap SpecialPack.BuyExpertPack", "tap SpecialPack.BuyExpertPack1", "tap SpecialPack.BuyPresidentPack",
             "tap SpecialPack.BuyPutinPack", "tap SpecialPack.BuyTrumpPack", "tap SpecialPack.BuyUnPack", "tap SpecialPack.BuyEventPack", "wait 0.5");
@@ -275,7 +295,8 @@ public class ShopTests
         using Online online = new Online();
         using Play play = new Play();
         InAppPurchase.SetPaid(true);
-        play.Run(Booth, "tap SpecialPack.BuyExpertPack", "wait 3", "tap Gacha.CloseGachaPopup");
+        OfferExpertPacks();
+        play.Run("tap SpecialPack.BuyExpertPack", "wait 3", "tap Gacha.CloseGachaPopup");
         Assert.Equal(5, Manager.instance.Cards.Count);
 
         // The second pack holds the chest's skills from the sixth on: the instant cash ones.
@@ -292,7 +313,7 @@ public class ShopTests
     {
         using Play play = new Play();
         InAppPurchase.SetPaid(true);
-        play.Run("tap Shop.BuySuperCash 0", "wait 0.1");
+        play.Run(Booth, "tap Shop.BuySuperCash 0", "wait 0.1");
 
         Assert.Equal("No internet connection.", Notice(play));
         Assert.Empty(InAppPurchase.instance.requested);
