@@ -5,7 +5,11 @@ using Xunit;
 
 public class ManagerTests
 {
-    private static readonly string[] StartMine = { "tap Controller.UnlockMineShaftWithCash", "tap Controller.SetCash 10000000" };
+    private static void StartMine(Play play)
+    {
+        play.Run("tap Controller.UnlockMineShaftWithCash");
+        Play.Give(100000000);
+    }
 
     /// <summary>The tap target of the k-th shown row (newest first) of a manager popup list.</summary>
     private static string Row(string list, int k = 0)
@@ -36,7 +40,7 @@ public class ManagerTests
     public void HireAssignsTheFirstListsTheRestSwapsAndShowsIdleCash()
     {
         using Play play = new Play();
-        play.Run(StartMine);
+        StartMine(play);
         play.Run("click MineShaft[0].managerButton", "tap Manager.HireManager false", "wait 10");
         MineShaft shaft = Play.Find<MineShaft>();
         Profile first = shaft.Profiles;
@@ -54,7 +58,8 @@ public class ManagerTests
 
         play.Run("tap Manager.ButtonConfirmHireManager true", "tap Manager.HireManagerNoJunior");
         int superCash = Controller.instance.GetSuperCash;
-        play.Run("tap Controller.SetSuperCash 25", "tap Manager.HireManagerNoJuniorByCash");
+        Play.Give(0, 25);
+        play.Run("tap Manager.ButtonConfirmHireManager true", "tap Manager.HireManagerNoJuniorByCash");
         Assert.Equal(1, PopupData.instance.hiredManagerByAds);
         Assert.Equal(superCash, Controller.instance.GetSuperCash);
         Assert.Equal(4, Manager.instance.Profiles.Count);
@@ -71,7 +76,9 @@ public class ManagerTests
     public void PriceGrowsWithEachHireOfThatKind()
     {
         using Play play = new Play();
-        play.Run("tap Controller.UnlockMineShaftWithCash", "tap Controller.SetCash 1210", "click MineShaft[0].managerButton");
+        play.Run("tap Controller.UnlockMineShaftWithCash");
+        Play.Give(1210);
+        play.Run("click MineShaft[0].managerButton");
         Assert.Equal("100", play.Label("Graphic/popup.managerPopup/hirePriceLabel"));
         play.Run("tap Manager.HireManager false", "tap Manager.HireManager false");
         Assert.Equal("900", play.Label("Graphic/mainScreen.cash"));
@@ -84,7 +91,9 @@ public class ManagerTests
     public void SellPaysHalfOrAllAndChangeSkillCostsSuperCash()
     {
         using Play play = new Play();
-        play.Run("tap Controller.UnlockMineShaftWithCash", "tap Controller.SetCash 1210", "click MineShaft[0].managerButton");
+        play.Run("tap Controller.UnlockMineShaftWithCash");
+        Play.Give(1210);
+        play.Run("click MineShaft[0].managerButton");
         play.Run("tap Manager.HireManager false", "tap Manager.HireManager false", "tap Manager.HireManager false");
         Assert.Equal("0", play.Label("Graphic/mainScreen.cash"));
 
@@ -97,14 +106,16 @@ public class ManagerTests
         Assert.Single(Manager.instance.Profiles);
 
         // Ultimate managers have no reset price, so the change is tried on a lower rank.
-        do play.Run("tap Manager.HireManagerNoJunior");
+        do play.Run("tap Manager.ButtonConfirmHireManager true", "tap Manager.HireManagerNoJunior");
         while (Manager.instance.Profiles.Last().experience == Experience.Expert);
         Profile old = Manager.instance.Profiles.Last();
-        play.Run("tap Controller.SetSuperCash 5", "tap " + Row("unassignContent") + ".ChangeSkill", "tap Manager.ButtonOKReset");
+        Play.Give(0, 5);
+        play.Run("tap " + Row("unassignContent") + ".ChangeSkill", "tap Manager.ButtonOKReset");
         Assert.Equal("Not enough cash.", play.Label("Notify/notificationLabel"));
         Assert.Contains(old, Manager.instance.Profiles);
 
-        play.Run("tap Controller.SetSuperCash 30", "tap " + Row("unassignContent") + ".ChangeSkill", "tap Manager.ButtonOKReset");
+        Play.Give(0, 30);
+        play.Run("tap " + Row("unassignContent") + ".ChangeSkill", "tap Manager.ButtonOKReset");
         Assert.DoesNotContain(old, Manager.instance.Profiles);
         Profile changed = Manager.instance.Profiles.Last();
         Assert.Equal(old.experience, changed.experience);
@@ -115,7 +126,7 @@ public class ManagerTests
     public void SkillsRunFromEachButtonShowTheirTimerCoolDownAndMoveTheBadge()
     {
         using Play play = new Play();
-        play.Run(StartMine);
+        StartMine(play);
         play.Run("click MineShaft[0].managerButton", "tap Manager.HireManager false");
         play.Run(HireOnElevatorAndWarehouse);
         Profile[] managers = StationProfiles();
@@ -146,15 +157,15 @@ public class ManagerTests
     public void MergeUsesUpThreeOfARankForOneOfTheNextRank()
     {
         using Play play = new Play();
-        play.Run(StartMine);
+        StartMine(play);
         play.Run("click MineShaft[0].managerButton");
         for (int i = 0; i < 12; i++)
             play.Run("tap Manager.HireManager false");
-        play.Run("tap Manager.CloseManagerPopup", "tap Manager.OverviewDisplay");
+        play.Run("tap Manager.CloseManagerPopup");
 
         foreach (string pay in new[] { "tap Manager.ButtonMergeByCash", "tap Manager.ButtonVideoMergeConfirm" })
         {
-            play.Run("tap Manager.MergeDisplay");
+            play.Run("tap Manager.OverviewDisplay", "tap Manager.MergeDisplay");
             List<MergeItem> items = All<MergeItem>();
             Experience rank = items.GroupBy(m => m.profile.experience).First(g => g.Count() >= 3).Key;
             List<int> picked = Enumerable.Range(0, items.Count).Where(i => items[i].profile.experience == rank).Take(3).ToList();
@@ -163,7 +174,8 @@ public class ManagerTests
 
             List<Profile> before = Manager.instance.Profiles.ToList();
             int superCash = Controller.instance.GetSuperCash;
-            play.Run("tap Controller.SetSuperCash 10", "tap Manager.ButtonMergeConfirm", pay, "wait 4");
+            Play.Give(0, 10);
+            play.Run("tap Manager.ButtonMergeConfirm", pay, "wait 4");
             Assert.Equal(superCash + (pay.EndsWith("ByCash") ? 0 : 10), Controller.instance.GetSuperCash);
             Assert.All(picked, i => Assert.DoesNotContain(items[i].profile, Manager.instance.Profiles));
             List<Profile> added = Manager.instance.Profiles.Except(before).ToList();
@@ -184,13 +196,14 @@ public class ManagerTests
     public void ChestsGiveCardsThatHireSuperManagersWithTheirLevelsNumbers()
     {
         using Play play = new Play();
-        play.Run(StartMine);
-        play.Run("tap Controller.SetSuperCash 300", "tap Gacha.BuyBox 0");
+        StartMine(play);
+        Play.Give(0, 300);
+        play.Run("tap Shop.OpenShop Graphic/popup.shopPopup/freeCashRect", "tap Gacha.BuyBox 0");
         Assert.Contains("Confirm/confirmPopup", play.Run("show"));
         play.Run("tap Confirm.ButtonYes", "wait 3");
         Assert.Equal(250, Controller.instance.GetSuperCash);
         Assert.Equal(5, play.Run("show").Split('\n').Where(l => l.Contains(".cardCount: +")).Sum(l => int.Parse(l.Split('+')[1])));
-        play.Run("tap Gacha.CloseGachaPopup", "tap Gacha.BuyBox 1", "tap Confirm.ButtonYes", "tap Gacha.CloseGachaPopup", "tap Gacha.BuyBox 1");
+        play.Run("tap Gacha.CloseGachaPopup", "tap Gacha.BuyBox 1", "tap Confirm.ButtonYes", "wait 3", "tap Gacha.CloseGachaPopup", "tap Gacha.BuyBox 1");
         Assert.Equal(50, Controller.instance.GetSuperCash);
         Assert.Equal("Not enough cash.", play.Label("Notify/notificationLabel"));
         Assert.DoesNotContain("Confirm/confirmPopup", play.Run("show"));
@@ -209,7 +222,7 @@ public class ManagerTests
         Profile super = null;
         for (int i = 0; i < 200 && super == null; i++)
         {
-            play.Run("tap Manager.HireManagerNoJunior");
+            play.Run("tap Manager.ButtonConfirmHireManager true", "tap Manager.HireManagerNoJunior");
             super = Manager.instance.Profiles.Find(p => p.skill == Skill.InstantBigBonusCash);
         }
         Assert.Equal(Experience.Expert, super.experience);
@@ -230,7 +243,7 @@ public class ManagerTests
     public void RollsGiveEachStationOnlyItsSkillsAndSuperManagersOnlyFromItsCards()
     {
         using Play play = new Play();
-        play.Run(StartMine);
+        StartMine(play);
         Dictionary<Position, Skill[]> skills = new Dictionary<Position, Skill[]>
         {
             [Position.MineShaft] = new[] { Skill.UpgradeCost, Skill.MiningSpeed, Skill.WalkingSpeed, Skill.WalkingSpeedAndMiningSpeed, Skill.InstantBigBonusCash },
@@ -256,7 +269,7 @@ public class ManagerTests
     public void CardsClimbSeveralLevelsAtOnceAndSurplusAtMaxPaysAnHourOfIdleCash()
     {
         using Play play = new Play();
-        play.Run(StartMine);
+        StartMine(play);
         play.Run("click MineShaft[0].managerButton", "tap Manager.HireManager false");
         play.Run(HireOnElevatorAndWarehouse);
         double idle = Controller.instance.GetIdleCash();

@@ -4,17 +4,23 @@ using Xunit;
 
 public class WorldMapTests
 {
-    private const string Rich = "tap Controller.SetCash 100000000000";
     private const string Map = "Graphic/popup.worldMap/";
     private const string Tower = "Graphic/popup.skillBuilderPopup/prestigeLabel";
 
     private static Database.Data Data => Controller.instance.Data;
     private static List<MineShaft> Shafts => Controller.instance.MineShafts;
 
-    /// <summary>Prestiges the mine being played and closes the tower that opens with its floor.</summary>
+    /// <summary>Resets that mine from the world map's prestige popup.</summary>
+    private static void ResetMine(Play play, int mine)
+    {
+        play.Run("tap WorldMap.OpenWorldMap", "click WorldMap[0].mines[" + mine + "].prestigeButton", "click WorldMap[0].prestigePopup.resetButton");
+    }
+
+    /// <summary>Prestiges the mine being played, builds the floor the tower opens with and closes it.</summary>
     private static void Prestige(Play play)
     {
-        play.Run("tap Controller.ResetMine " + Data.targetMine, "tap SkillBuilder.ClosePrestigeTower");
+        ResetMine(play, Data.targetMine);
+        play.Run("tap SkillBuilder.Build", "wait 1.5", "tap SkillBuilder.ClosePrestigeTower");
     }
 
     [Fact]
@@ -29,7 +35,8 @@ public class WorldMapTests
         play.Run("click WorldMap[0].mines[1].unlockButton");
         Assert.Equal("Not enough coin.", play.Label("Notify/notificationLabel"));
 
-        play.Run(Rich, "click WorldMap[0].mines[1].unlockButton");
+        Play.Give(100000000000);
+        play.Run("click WorldMap[0].mines[1].unlockButton");
         Assert.Equal(1, Data.targetMine);
         Assert.Equal(100000000000 + 100 - 10 - 5000000, Data.cash);
         Assert.Equal(Mineral.Copper, Controller.instance.GetMineral);
@@ -51,7 +58,8 @@ public class WorldMapTests
     public void PrestigeRestartsTheMineWithTheNextMultiplierAndAFloorToBuild()
     {
         using Play play = new Play();
-        play.Run(Rich, "tap Controller.UnlockMineShaftWithCash", "tap WorldMap.OpenWorldMap", "click WorldMap[0].mines[0].prestigeButton");
+        Play.Give(100000000000);
+        play.Run("tap Controller.UnlockMineShaftWithCash", "tap WorldMap.OpenWorldMap", "click WorldMap[0].mines[0].prestigeButton");
         Assert.Equal("3M", play.Label(Map + "prestigePopup.popup/prestigePopup.priceLabel"));
         Assert.Equal("+20", play.Label(Map + "prestigePopup.popup/prestigePopup.superCashLabel"));
         Assert.Equal("x1 > x2", play.Label(Map + "prestigePopup.popup/prestigePopup.multiplierLabel"));
@@ -67,8 +75,9 @@ public class WorldMapTests
         Assert.Equal(1, SkillBuilder.instance.Property.currentSkill);
 
         // A manager hired after the reset stays with the mine across travels.
-        play.Run("tap SkillBuilder.ClosePrestigeTower", "click Elevator[0].managerButton", "tap Manager.HireManager False",
-            "tap Controller.UnlockMine 1", "tap Controller.EnterMine 0");
+        play.Run("tap SkillBuilder.Build", "wait 1.5", "tap SkillBuilder.ClosePrestigeTower", "click Elevator[0].managerButton", "tap Manager.HireManager False",
+            "tap Manager.CloseManagerPopup", "tap WorldMap.OpenWorldMap", "click WorldMap[0].mines[1].unlockButton",
+            "tap WorldMap.OpenWorldMap", "click WorldMap[0].mines[0].enterButton");
         Assert.Single(Data.mine[0].profile);
     }
 
@@ -76,7 +85,7 @@ public class WorldMapTests
     public void PrestigePriceTriplesWithEachReset()
     {
         using Play play = new Play();
-        play.Run(Rich);
+        Play.Give(100000000000);
         Prestige(play);
         play.Run("tap WorldMap.OpenWorldMap");
         Assert.Equal("9M", play.Label(Map + "mines[0].priceLabel"));
@@ -95,15 +104,17 @@ public class WorldMapTests
         Assert.Equal("Prestige more in any mine to unlock.", play.Label("Notify/notificationLabel"));
         play.Run("tap SkillBuilder.ClosePrestigeTower");
 
-        play.Run(Rich, "tap Controller.ResetMine 0", "tap SkillBuilder.Build", "wait 1.5");
+        Play.Give(100000000000);
+        ResetMine(play, 0);
+        play.Run("tap SkillBuilder.Build", "wait 1.5");
         Assert.Equal("1/8", play.Label(Tower));
         // The first floor gives the ads boost 30% more time: a video adds 2h 36m instead of 2h.
-        play.Run("tap Boost.AddAdsBoost");
+        play.Run("tap SkillBuilder.ClosePrestigeTower", "tap Boost.OpenBoostPopup", "tap Boost.AddAdsBoost", "tap Boost.CloseBoostPopup");
         Assert.InRange(Play.Find<Boost>().AdsBoostRemaining, 9359, 9360);
-        play.Run("tap SkillBuilder.ClosePrestigeTower");
 
-        // Closing with the next floor still unbuilt builds it.
-        play.Run("tap Controller.ResetMine 0", "tap SkillBuilder.ClosePrestigeTower");
+        // Closing (the back key: the close button waits for the build) with the next floor still unbuilt builds it.
+        ResetMine(play, 0);
+        play.Run("key Escape");
         Assert.Equal(2, SkillBuilder.instance.Property.lastSkill);
 
         // The fourth floor lengthens a manager's skill by 20%, a shaft manager's too.
@@ -117,7 +128,7 @@ public class WorldMapTests
     public void SecondFloorIsAppliedOnce()
     {
         using Play play = new Play();
-        play.Run(Rich);
+        Play.Give(100000000000);
         Prestige(play);
         Prestige(play);
         play.Restart();
@@ -132,7 +143,7 @@ public class WorldMapTests
     public void MinerSkinMultipliesWhatMinersPayAndEveryMinerFollowsTheChoice()
     {
         using Play play = new Play();
-        play.Run(Rich);
+        Play.Give(100000000000);
         Prestige(play);
         Prestige(play);
         play.Run("tap Controller.UnlockMineShaftWithCash", "tap MineShaft.StartMining", "wait 12");
