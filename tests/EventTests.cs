@@ -43,7 +43,7 @@ public class EventTests
         _Database.instance.SetData(points);
         play.Run("tap EventController.EventPopupDisplay");
         Assert.Equal("20000", play.Label("EventPopup/pointsLabel"));
-        Assert.Equal("not interactable\n", play.Run("click EventController[0].difficultyButtons[1]"));
+        Assert.Equal("not interactable\n", play.session.Run("click EventController[0].difficultyButtons[1]"));
 
         play.Run("click EventController[0].rewardButton");
         Assert.Equal("19000", play.Label("EventPopup/pointsLabel"));

@@ -114,12 +114,13 @@ public class GiftTests
     public void DailyGiftIsClaimedOnceADay()
     {
         using Play play = new Play();
-        play.Run("tap DailyGifts.Claim", "tap DailyGifts.Claim");
+        play.Run("tap DailyGifts.Claim");
+        Assert.Equal("not interactable\n", play.session.Run("tap DailyGifts.Claim"));
         Assert.Equal("200", play.Label("Graphic/mainScreen.cash"));
 
         play.Restart();
         Assert.False(Open("Graphic/popup.dailyGiftPopup"));
-        play.Run("tap DailyGifts.Claim");
+        Assert.Equal("not interactable\n", play.session.Run("tap DailyGifts.Claim"));
         Assert.Equal("0", play.Label("Graphic/mainScreen.superCash"));
         Assert.Equal(1, Play.Find<DailyGifts>().DailyGift);
     }

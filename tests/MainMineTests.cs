@@ -22,7 +22,7 @@ public class MainMineTests
         play.Run("click Controller.unlockButton", "click MineShaft.appointButton", "wait 12");
         Assert.Equal("20", play.Label("MineShaft(Clone)/cashLabel"));
         // The second shaft costs 100, more than is left.
-        Assert.Equal("not interactable\n", play.Run("click Controller.unlockButton"));
+        Assert.Equal("not interactable\n", play.session.Run("click Controller.unlockButton"));
 
         play.Run("click Elevator.appointButton", "wait 3");
         Assert.Equal("0", play.Label("MineShaft(Clone)/cashLabel"));
@@ -33,7 +33,7 @@ public class MainMineTests
         Assert.Equal("110", play.Label("Graphic/mainScreen.cash"));
 
         // Without managers each station waits for its next tap.
-        Assert.DoesNotContain("not interactable", play.Run("click MineShaft.appointButton", "click Elevator.appointButton", "click Warehouse.appointButton"));
+        play.Run("click MineShaft.appointButton", "click Elevator.appointButton", "click Warehouse.appointButton");
     }
 
     [Fact]
@@ -46,7 +46,7 @@ public class MainMineTests
         Assert.Equal(-6, SceneBuilder.FindPath("Controller/barrier").transform.position.y, 3);
 
         // The super-cash price follows idle cash, so it is offered only once managers earn it.
-        Assert.Equal("not interactable\n", play.Run("tap Controller.UnlockMineShaftWithSuperCash"));
+        Assert.Equal("not interactable\n", play.session.Run("tap Controller.UnlockMineShaftWithSuperCash"));
         Play.Give(1000);
         foreach (string station in new[] { "MineShaft", "Elevator", "Warehouse" })
             play.Run("click " + station + ".managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup");
@@ -105,7 +105,7 @@ public class MainMineTests
         Fence fence = Play.Find<Fence>();
         Assert.True(fence.Property.locked);
         // The shaft button is on the barrier, which the fence hides.
-        Assert.Equal("not interactable\n", play.Run("click Controller.unlockButton"));
+        Assert.Equal("not interactable\n", play.session.Run("click Controller.unlockButton"));
 
         play.Run("tap Fence.UnlockFence", "wait 2");
         Assert.Equal("94.88M", play.Label("Graphic/mainScreen.cash"));
@@ -163,7 +163,7 @@ public class MainMineTests
         play.Run("tap Controller.UnlockMineShaftWithCash", "click MineShaft.managerButton");
 
         // 90 cash for a 100 hire: the hire button is off, so nothing is paid.
-        Assert.Equal("not interactable\n", play.Run("tap Manager.HireManager false"));
+        Assert.Equal("not interactable\n", play.session.Run("tap Manager.HireManager false"));
         Assert.Equal("90", play.Label("Graphic/mainScreen.cash"));
         Assert.Null(Play.Find<MineShaft>().Profiles);
 

@@ -25,8 +25,10 @@ public class MissionTests
     /// <summary>Opens a station's popup by its level button, picks the step and presses upgrade when the button allows it.</summary>
     private static void Upgrade(Play play, string station, string kind, int step)
     {
-        play.Run("click " + station + ".levelButton", "tap _Controller.SetUpgrade" + kind + "Step " + step,
-            "tap _Controller.Upgrade" + kind, "tap _Controller.Close" + kind + "Popup");
+        play.Run("click " + station + ".levelButton", "tap _Controller.SetUpgrade" + kind + "Step " + step);
+        // The upgrade that completes the mission closes the popup by itself.
+        play.session.Run("tap _Controller.Upgrade" + kind);
+        play.session.Run("tap _Controller.Close" + kind + "Popup");
     }
 
     private static void Hire(Play play, string station)
@@ -85,7 +87,7 @@ public class MissionTests
         {
             Assert.Equal(MissionState.OnGoing, Database.instance.GetData.quest.missionState);
             int count = _Controller.instance.MineShafts.Count;
-            if (count < 5 && play.Run("tap _Controller.UnlockMineShaft") == string.Empty)
+            if (count < 5 && play.session.Run("tap _Controller.UnlockMineShaft") == string.Empty)
                 Hire(play, "_MineShaft[" + count + "]");
             Upgrade(play, "_Elevator", "Elevator", 1);
             Upgrade(play, "_Warehouse", "Warehouse", 1);
@@ -219,7 +221,7 @@ public class MissionTests
 
         play.Run("tap DailyMission.DailyMissionDisplay");
         Assert.StartsWith("Next mission in 59m", play.Label("Graphic/popup.dailyMissionPopup/timerLabel"));
-        play.Run("tap DailyMission.AcceptMission");
+        Assert.Equal("not interactable\n", play.session.Run("tap DailyMission.AcceptMission"));
         Assert.Equal("Game", Engine.sceneName);
 
         play.RestartWithEditedSave(data => data.quest.lastMissionTime = DateTime.Now.AddHours(-24).ToString());

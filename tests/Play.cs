@@ -21,12 +21,13 @@ public sealed class Play : IDisposable
         session = new Session(folder);
     }
 
-    /// <summary>Runs command lines; a game exception or a host error fails the test.</summary>
+    /// <summary>Runs command lines; a game exception, a host error or a button that is off fails the test.</summary>
     public string Run(params string[] lines)
     {
         string output = string.Join("", lines.Select(session.Run));
         Assert.DoesNotContain("exception:", output);
         Assert.DoesNotContain("error:", output);
+        Assert.DoesNotContain("not interactable", output);
         return output;
     }
 

@@ -140,7 +140,7 @@ public class SaveTests
         Assert.False(RecollectOffered(play));
         Assert.Null(play.Label(RecollectCash));
 
-        play.Run("tap Recollect.WatchAdsToRecollect", "wait 1");
+        Assert.Equal("not interactable\n", play.session.Run("tap Recollect.WatchAdsToRecollect"));
         Assert.Equal(Utilities.ConvertCash(2 * offline), play.Label(CashLabel));
     }
 

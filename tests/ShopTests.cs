@@ -186,7 +186,7 @@ public class ShopTests
         play.Run("tap Shop.WatchAdsToGetSuperCash", "tap Shop.WatchAdsToGetSuperCash", "tap Shop.WatchAdsToGetSuperCash");
         Assert.Equal(20, Controller.instance.GetSuperCash);
         Assert.Equal(3, MyAdvertisement.instance.shown);
-        Assert.Equal("not interactable\n", play.Run("click Shop.superCashAds.watchAdsButton"));
+        Assert.Equal("not interactable\n", play.session.Run("click Shop.superCashAds.watchAdsButton"));
         Assert.Equal("4h 00m", play.Label("Graphic/popup.shopPopup/superCashAds.cooldownRemaining"));
         play.Run("wait 2");
         Assert.Equal("3h 59m", play.Label("Graphic/popup.shopPopup/superCashAds.cooldownRemaining"));
@@ -269,7 +269,8 @@ public class ShopTests
         play.Run(Booth);
         Assert.Equal("$2.99", play.Label("Graphic/popup.shopPopup/startedPackPrice"));
         InAppPurchase.SetPaid(true);
-        play.Run("tap SpecialPack.BuyStartPack", "wait 0.1", "tap SpecialPack.BuyStartPack", "wait 0.1");
+        play.Run("tap SpecialPack.BuyStartPack", "wait 0.1");
+        Assert.Equal("not interactable\n", play.session.Run("tap SpecialPack.BuyStartPack"));
 
         Assert.Equal(1500, Controller.instance.GetSuperCash);
         Assert.Equal(new[] { 3, 3, 3 }, Inventory.instance.Items.ConvertAll(item => item.itemCount));
