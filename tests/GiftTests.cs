@@ -261,8 +261,9 @@ public class GiftTests
         play.Run("resume");
         Assert.DoesNotContain("reminder in ", play.session.Show());
 
-        play.Run("key Escape", "key Escape", "tap Graphic.QuitGame");
+        // Quitting prints the reminders it schedules.
+        string output = play.Run("key Escape", "key Escape", "tap Graphic.QuitGame");
         Assert.True(play.session.Ended);
-        Assert.Contains("reminder in 12h: Our Coin storage is full now.", play.session.Show());
+        Assert.Contains("reminder in 12h: Our Coin storage is full now.", output);
     }
 }
