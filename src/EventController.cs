@@ -80,6 +80,12 @@ public class EventController : MonoBehaviour
     public void ComeInEvent(MissionTYPE missionTYPE)
     {
         _Database.Data data = _Database.instance.GetData;
+        // Only a running event is continued. A finished one whose Claim was skipped (the game
+        // closed at its Complete popup) still holds its mine, so it is emptied here, keeping the
+        // points and the unlocked difficulties; the event mine then starts it afresh.
+        if (!data.onGoing)
+            data.Initialize();
+
         data.missionTYPE = missionTYPE;
         data.onGoing = true;
         _Database.instance.SetData(data);

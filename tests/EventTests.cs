@@ -79,6 +79,54 @@ public class EventTests
     }
 
     [Fact]
+    public void AFinishedEventLeftUnclaimedGivesWayToAFreshMineAtTheNextDifficulty()
+    {
+        using Play play = Enter("Beginner");
+        play.Run("tap _Events.SetCash 1e15");
+        for (int i = 0; i < 5; i++)
+            play.Run("tap _Events.UnlockMineShaft");
+        for (int i = 0; i < 5; i++)
+            play.Run("click _EventMineShaft[" + i + "].levelButton", "tap _Events.SetUpgradeMineShaftStep 0", "tap _Events.UpgradeMineShaft");
+        int points = _Database.instance.GetData.eventPoints;
+
+        // The game is closed at the Complete popup, without Claim.
+        play.Restart();
+        play.Run("tap EventController.EventPopupDisplay", "click EventController[0].difficultyButtons[1]");
+        Assert.Equal("0/10", play.Label("_EventGraphic/mainScreen.condition"));
+        Assert.Equal("100", play.Label(Cash));
+        Assert.Empty(_Database.instance.GetData.mineShaft);
+        Assert.Equal(points, _Database.instance.GetData.eventPoints);
+    }
+
+    [Fact]
+    public void AdvancedShaftsAtTheTopLevelCostNoMoreThanADayOfTheTopIncome()
+    {
+        using Play play = Enter("Advanced");
+        play.Run("tap _Events.UnlockMineShaft", "tap _EventBoost.AddAdsBoost");
+        _EventSystem system = _EventSystem.instance;
+        _EventConfiguration configuration = Play.Find<_EventConfiguration>();
+        _EventConfiguration.MineShaft mineShaft = configuration.mineShaft;
+        int shafts = Array.Find(configuration.mission, mission => mission.missionTYPE == MissionTYPE.Advanced).missionUnlockCondition;
+
+        // Every shaft unlocked and brought to the top level, with the fences on the way.
+        double cost = 0, extraction = 0;
+        for (int floor = 0; floor < shafts; floor++)
+        {
+            cost += system.GetMineShaftUnlockPrice(floor) + system.GetUpgradePrice(1, mineShaft.maxLevel - 1, Position.MineShaft, floor);
+            if (floor > 0 && floor % mineShaft.floorStep == 0)
+                cost += system.GetFenceProperties(floor).cashPrice;
+            _EventMineShaft.Properties shaft = system.GetMineShaftProperties(Play.Find<_EventMineShaft>().Distance, floor, mineShaft.maxLevel, 1);
+            extraction += shaft.miners * shaft.totalExtraction;
+        }
+
+        // The top income: every station at its top level with a manager, under the ad boost.
+        _EventElevator.Properties elevator = system.GetElevatorProperties(mineShaft.mineShaftOffset * shafts, configuration.elevator.maxLevel);
+        _EventWarehouse.Properties warehouse = system.GetWarehouseProperties(Play.Find<_EventWarehouse>().Distance, configuration.warehouse.maxLevel);
+        double income = Math.Min(extraction, Math.Min(elevator.totalTransportation, warehouse.transporter * warehouse.totalTransportation)) * Play.Find<_EventBoost>().BoostEffective;
+        Assert.InRange(cost / income, 0, 24 * 3600);
+    }
+
+    [Fact]
     public void FencesStandAtEachFloorStepAndOpenAfterPaymentCountdownAndAds()
     {
         using Play play = Enter("Advanced");
@@ -110,17 +158,17 @@ public class EventTests
         using Play play = Enter("Beginner");
         play.Run("tap _Events.UnlockMineShaft", "tap _EventMineShaft.StartMining", "wait 9");
         Assert.Equal("90", play.Label(Cash));
-        Assert.Equal("20", play.Label("_EventMineShaft(Clone)/cashLabel"));
+        Assert.Equal("15", play.Label("_EventMineShaft(Clone)/cashLabel"));
 
         play.Run("tap _EventElevator.StartTransport", "wait 5");
-        Assert.Equal("20", play.Label("_EventElevator/cashLabel"));
+        Assert.Equal("15", play.Label("_EventElevator/cashLabel"));
         play.Run("tap _EventWarehouse.StartTransport", "wait 8");
-        Assert.Equal("110", play.Label(Cash));
+        Assert.Equal("105", play.Label(Cash));
 
         play.Run("click _EventMineShaft.levelButton", "tap _Events.SetUpgradeMineShaftStep 10");
         Assert.Equal("233", play.Label("_EventGraphic/popup.mineShaftPopup/mineShaftPopup.upgradePrice"));
         play.Run("tap _Events.SetUpgradeMineShaftStep 1", "tap _Events.UpgradeMineShaft");
-        Assert.Equal("99", play.Label(Cash));
+        Assert.Equal("94", play.Label(Cash));
         Assert.Equal("Level 2", play.Label("_EventGraphic/popup.mineShaftPopup/mineShaftPopup.level"));
     }
 
