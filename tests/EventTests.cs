@@ -89,7 +89,7 @@ public class EventTests
     public void AFinishedEventLeftUnclaimedGivesWayToAFreshMineAtTheNextDifficulty()
     {
         using Play play = Enter("Beginner");
-        play.Run("tap _Events.SetCash 1e15");
+        _Events.instance.SetCash(1e15);
         for (int i = 0; i < 5; i++)
             play.Run("tap _Events.UnlockMineShaft");
         for (int i = 0; i < 5; i++)
@@ -109,7 +109,7 @@ public class EventTests
     public void AdvancedShaftsAtTheTopLevelCostNoMoreThanADayOfTheTopIncome()
     {
         using Play play = Enter("Advanced");
-        play.Run("tap _Events.UnlockMineShaft", "tap _EventBoost.AddAdsBoost");
+        play.Run("tap _Events.UnlockMineShaft", "tap _EventBoost.OpenBoostPopup", "tap _EventBoost.AddAdsBoost");
         _EventSystem system = _EventSystem.instance;
         _EventConfiguration configuration = Play.Find<_EventConfiguration>();
         _EventConfiguration.MineShaft mineShaft = configuration.mineShaft;
