@@ -28,6 +28,18 @@ public class EventTests
         play.Run("wait 0");
     }
 
+    /// <summary>Beginner played to its Complete popup: five shafts at the top level.</summary>
+    private static Play FinishBeginner()
+    {
+        Play play = Enter("Beginner");
+        _Events.instance.SetCash(1e15);
+        for (int i = 0; i < 5; i++)
+            play.Run("tap _Events.UnlockMineShaft");
+        for (int i = 0; i < 5; i++)
+            play.Run("click _EventMineShaft[" + i + "].levelButton", "tap _Events.SetUpgradeMineShaftStep 0", "tap _Events.UpgradeMineShaft");
+        return play;
+    }
+
     private static void Hire(Play play, string station, string how = "HireManager False")
     {
         play.Run("click " + station + ".managerButton", "tap _EventManager." + how, "tap _EventManager.CloseManagerPopup");
@@ -57,12 +69,7 @@ public class EventTests
     [Fact]
     public void FinishedEventPaysPointsInTheSpreadThenClaimResetsTheRunAndTheMainMineOpensThePopup()
     {
-        using Play play = Enter("Beginner");
-        _Events.instance.SetCash(1e15);
-        for (int i = 0; i < 5; i++)
-            play.Run("tap _Events.UnlockMineShaft");
-        for (int i = 0; i < 5; i++)
-            play.Run("click _EventMineShaft[" + i + "].levelButton", "tap _Events.SetUpgradeMineShaftStep 0", "tap _Events.UpgradeMineShaft");
+        using Play play = FinishBeginner();
 
         int points = int.Parse(play.Label("_EventGraphic/popup.completePopup/completePopup.bonusPointLabel"));
         Assert.InRange(points, 800, 1200);
@@ -88,12 +95,7 @@ public class EventTests
     [Fact]
     public void AFinishedEventLeftUnclaimedGivesWayToAFreshMineAtTheNextDifficulty()
     {
-        using Play play = Enter("Beginner");
-        _Events.instance.SetCash(1e15);
-        for (int i = 0; i < 5; i++)
-            play.Run("tap _Events.UnlockMineShaft");
-        for (int i = 0; i < 5; i++)
-            play.Run("click _EventMineShaft[" + i + "].levelButton", "tap _Events.SetUpgradeMineShaftStep 0", "tap _Events.UpgradeMineShaft");
+        using Play play = FinishBeginner();
         int points = _Database.instance.GetData.eventPoints;
 
         // The game is closed at the Complete popup, without Claim.
