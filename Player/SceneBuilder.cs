@@ -17,7 +17,7 @@ using UnityEngine;
 /// "$active": false (built hidden: a dialog), "$children": [SPEC, ...], "$position": [x, y, z],
 /// "$name", "$parent": "Root/child" (built under that object), "$wrap": NAME (inside a new bare
 /// object of that name), "$click": "Method[:arg]" or "Type.Method[:arg]" (the Inspector's On Click
-/// entry of the object's Button, or GUIButton, added when it has none: a method of the component
+/// entry of the object's Button or GUIButton, a Button being added when it has neither: a method of the component
 /// whose field holds the object, or of the component of that type in the same prefab, else in the
 /// scene; an object argument is a scene path).
 /// A SPEC may also be a string "Text+UpgradeEffect" (a child with those components) or an array of
