@@ -335,8 +335,9 @@ public class Boost : MonoBehaviour
             yield return waitForSeconds;
 
             // Expired items are removed only after the wait, and BoostCalculate then restarts the
-            // loop if a longer boost remains.
-            if(totalBoostRemaining == 0)
+            // loop if a longer boost remains. A boost added during the wait resets the countdown
+            // from the expired item's zero, so the item itself is checked as well.
+            if(totalBoostRemaining == 0 || itemBoost.Exists(target => target.boostRemaining == 0))
             {
                 itemBoost.RemoveAll(target => target.boostRemaining == 0);
                 BoostCalculate();

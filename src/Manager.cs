@@ -491,7 +491,8 @@ public class Manager : MonoBehaviour
                     CreateProfile(assignContent, profile);
                     // skillAction is bound to this shaft's own object, so the skill keeps
                     // targeting it after targetMineShaft is cleared when the popup closes.
-                    profile.skillAction = delegate { targetMineShaft.ManagerSkill(false); };
+                    MineShaft mineShaft = targetMineShaft;
+                    profile.skillAction = delegate { mineShaft.ManagerSkill(false); };
                     targetMineShaft.Profiles = profile;
                     targetMineShaft.ManagerAssign();
                     Controller.instance.UpdateIdleCash();
@@ -901,8 +902,9 @@ public class Manager : MonoBehaviour
 
     /// <summary>
     /// Resets the merge tab. Items sitting in the slots are moved back into the list before
-    /// listMerges is replaced, so none are left behind in slots. Expert and assigned managers
-    /// cannot be merge material.
+    /// listMerges is replaced, so none are left behind in slots, and destroyed with the list,
+    /// which is built afresh for every profile. A result still shown goes too. Expert and
+    /// assigned managers cannot be merge material.
     /// </summary>
     public void MergeDisplay()
     {
@@ -911,6 +913,7 @@ public class Manager : MonoBehaviour
         // Expert is used as "no rank chosen yet"; the first chosen material sets the real rank.
         curLevel = Experience.Expert;
         weedBG.fillAmount = 0;
+        Destroy(resultMeger);
         resultMeger = null;
         effect.SetActive(false);
         buttonMerge.interactable = false;
@@ -928,6 +931,7 @@ public class Manager : MonoBehaviour
             listMerges[i].transform.SetParent(mergeContent);
             listMerges[i].transform.localScale = Vector3.one;
             listMerges[i].transform.SetAsFirstSibling();
+            Destroy(listMerges[i].gameObject);
         }
 
         listMerges = new List<Transform>();
@@ -1187,14 +1191,14 @@ public class Manager : MonoBehaviour
     }   
 
     /// <summary>
-    /// The roll gives 0 to 99, and the merge succeeds when it is at most totalRate; e.g. totalRate
-    /// 60 succeeds on 61 of 100 rolls. The position is picked evenly from three values 0, 1, 2.
+    /// The roll gives 0 to 99, and the merge succeeds when it is below totalRate; e.g. totalRate
+    /// 60 succeeds on 60 of 100 rolls. The position is picked evenly from three values 0, 1, 2.
     /// </summary>
     private void CreateNewManager()
     {
         isSuccess = true;
         int rate = Random.Range(0, 100);
-        if (rate <= totalRate)
+        if (rate < totalRate)
         {
             Position position;
             int rateposition = Random.Range(0, 3);

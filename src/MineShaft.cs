@@ -338,6 +338,13 @@ public class MineShaft : MonoBehaviour
 			{
 				Database.Data data = Database.instance.GetData; // Cek Database
 				profile.maintainRemaining = profile.maintainRemaining - Utilities.GetOfflineTime(data.mine[data.targetMine].offline); // Cek Database
+				if (profile.maintainRemaining <= 0 && profile.skill != Skill.InstantBigBonusCash)
+				{
+					// The skill ran out while away, so its cooldown began when it ended; the stamp is
+					// moved there. The instant cash skill started its cooldown with the skill itself.
+					profile.cooldownRemaining = Mathf.Clamp(profile.cooldown + profile.maintainRemaining, 0, profile.cooldown);
+					profile.skillTime = DateTime.Now.AddSeconds(profile.maintainRemaining).ToString();
+				}
 				if (profile.maintainRemaining < 0)
 				{
 					profile.maintainRemaining = 0;
@@ -398,7 +405,8 @@ public class MineShaft : MonoBehaviour
 			Manager.instance.ActiveManager(-1);
 		}
 		// A skill cut short still costs its full cooldown, and the remaining skill time is
-		// dropped.
+		// dropped. Only a running skill had given the neighbours its bonus.
+		bool skillRunning = profile.maintainRemaining > 0 && profile.cooldownRemaining == 0;
 		if (profile.maintainRemaining > 0 && profile.cooldownRemaining == 0)
 		{
 			profile.cooldownRemaining = profile.cooldown;
@@ -410,7 +418,7 @@ public class MineShaft : MonoBehaviour
 		{
 			Controller.instance.CheckUpdateMineShaft();
 		}
-		if (profile.skill == Skill.MultiplyIncomesCurrentAboveBelowShafts)
+		if (profile.skill == Skill.MultiplyIncomesCurrentAboveBelowShafts && skillRunning)
 		{ // Nonaktif bonus
 			if (properties.floor + 1 <= Controller.instance.MineShafts.Count - 1)
 			{

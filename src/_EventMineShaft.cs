@@ -345,8 +345,12 @@ public class _EventMineShaft : MonoBehaviour
             {
                 profile.maintainRemaining = profile.maintain - offlineTime;
 
-                if (profile.maintainRemaining < 0)
+                if (profile.maintainRemaining <= 0)
                 {
+                    // The skill ran out while away, so its cooldown began when it ended; the stamp is
+                    // moved there, as the end of the skill online would have set it.
+                    profile.cooldownRemaining = Mathf.Clamp(profile.cooldown + profile.maintainRemaining, 0, profile.cooldown);
+                    profile.skillTime = System.DateTime.Now.AddSeconds(profile.maintainRemaining).ToString();
                     profile.maintainRemaining = 0;
                 }
             }

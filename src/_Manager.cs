@@ -290,10 +290,12 @@ public class _Manager : MonoBehaviour
 					profile.floor = targetMineShaft.Property.floor;
 					CreateProfile(assignContent.transform, profile);
 					// The skill callback is attached only when the slot was empty; replacing a
-					// manager keeps whatever callback the new profile already had.
+					// manager keeps whatever callback the new profile already had. It is bound to
+					// this shaft, not to targetMineShaft, which is cleared when the popup closes.
+					_MineShaft mineShaft = targetMineShaft;
 					profile.skillAction = () =>
 					{
-						targetMineShaft.ManagerSkill();
+						mineShaft.ManagerSkill();
 					};
 					targetMineShaft.Profiles = profile;
 					targetMineShaft.ManagerAssign();

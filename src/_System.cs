@@ -162,6 +162,8 @@ public class _System : MonoBehaviour
         //===================================================================
         if (level < boostAtLevel[0])
             return nextBoostLevel;
+        // At or past the last boost level no entry is larger, so the last one is the answer.
+        nextBoostLevel = boostAtLevel[boostAtLevel.Length - 1];
         //==================================================================
         for (int i = 0; i < boostAtLevel.Length; i++)
         {
@@ -263,13 +265,13 @@ public class _System : MonoBehaviour
         for (int i = 0; i < configuration.experienceRate.Length; i++)
             multiRate += configuration.experienceRate[i].rate;
 
-        // Upper bound not included for ints, so rate is 0..total−1; the <= test below gives the
-        // first entry one extra value and the last one less.
+        // Upper bound not included for ints, so rate is 0..total−1; the < test below gives each
+        // entry exactly its rate of those values.
         rate = Random.Range(0, multiRate);
 
         for (int i = 0; i < configuration.experienceRate.Length; i++)
         {
-            if (rate <= configuration.experienceRate[i].rate)
+            if (rate < configuration.experienceRate[i].rate)
             {
                 cacheProfile.experience = configuration.experienceRate[i].experience;
                 break;
@@ -289,7 +291,7 @@ public class _System : MonoBehaviour
 
             for (int i = 0; i < configuration.skillRate.Length; i++)
             {
-                if (rate <= configuration.skillRate[i].rate)
+                if (rate < configuration.skillRate[i].rate)
                 {
                     cacheProfile.skill = configuration.skillRate[i].skill;
                     break;

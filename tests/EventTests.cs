@@ -16,12 +16,13 @@ public class EventTests
         return play;
     }
 
-    /// <summary>Closes the game, backdates the event's save by that many seconds, starts again and enters the event.</summary>
-    private static void Away(Play play, int seconds)
+    /// <summary>Closes the game, backdates the event's save by that many seconds (and edits it), starts again and enters the event.</summary>
+    private static void Away(Play play, int seconds, Action<_Database.Data> edit = null)
     {
         play.Run("quit");
         _Database.Data data = _Database.instance.GetData;
         data.offline = DateTime.Now.AddSeconds(-seconds).ToString();
+        edit?.Invoke(data);
         _Database.instance.SetData(data);
         play.session = new Session(play.folder);
         Play.Find<EventController>().ComeInEvent(data.missionTYPE);
@@ -205,6 +206,14 @@ public class EventTests
 
         play.Run("tap _EventManager.OverviewDisplay", "tap _EventManager.ActiveAllManager");
         Assert.True(shaft.Profiles.maintainRemaining > 0);
+        Assert.NotNull(play.Label("_EventMineShaft(Clone)/timerLabel"));
+
+        // The skill ran out 20 seconds before the return: the rest of its cooldown is left.
+        int maintain = shaft.Profiles.maintain;
+        Away(play, 20, data => data.profile.Find(p => p.assign).skillTime = DateTime.Now.AddSeconds(-maintain - 20).ToString());
+        Profile profile = Play.Find<_EventMineShaft>().Profiles;
+        Assert.Equal(0, profile.maintainRemaining);
+        Assert.InRange(profile.cooldownRemaining, profile.cooldown - 22, profile.cooldown - 20);
         Assert.NotNull(play.Label("_EventMineShaft(Clone)/timerLabel"));
     }
 

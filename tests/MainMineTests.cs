@@ -155,6 +155,28 @@ public class MainMineTests
         Assert.Equal(new Elevator.ElevatorBoost { loadingSpeed = 1, movementSpeed = 1, loadExpansion = 1 }, Elevator.instance.Boosts);
     }
 
+    [Fact]
+    public void ASkillThatRanOutWhileAwayLeavesTheRestOfItsCooldown()
+    {
+        using Play play = new Play();
+        play.Run("tap Controller.UnlockMineShaftWithCash");
+        Play.Give(1000);
+        play.Run("click Elevator.managerButton", "tap Manager.HireManager false", "tap Manager.CloseManagerPopup", "tap Elevator.ManagerSkill false");
+        int maintain = Elevator.instance.Profiles.maintain;
+
+        // The skill ended 30 seconds before the start.
+        play.RestartWithEditedSave(data =>
+        {
+            Database.Mine mine = data.mine[0];
+            mine.offline = DateTime.Now.AddSeconds(-maintain - 30).ToString();
+            data.mine[0] = mine;
+        });
+        Profile profile = Elevator.instance.Profiles;
+        Assert.Equal(0, profile.maintainRemaining);
+        Assert.InRange(profile.cooldownRemaining, profile.cooldown - 32, profile.cooldown - 30);
+        Assert.NotNull(play.Label("Elevator/timerLabel"));
+    }
+
     #region Buttons and the pointer
     [Fact]
     public void ATapPressesTheButtonSoTheGamesRefusalsHold()

@@ -154,6 +154,30 @@ public class ManagerTests
     }
 
     [Fact]
+    public void AMultiplyManagerTakesBackOnlyTheBonusItsOwnSkillGave()
+    {
+        using Play play = new Play();
+        StartMine(play);
+        play.Run("tap Controller.UnlockMineShaftWithCash", "tap Controller.UnlockMineShaftWithCash");
+        // Super managers with the neighbours' x2 on the first and the third shaft.
+        play.RestartWithEditedSave(data =>
+        {
+            data.cards.Add(new ManagerCard { skill = Skill.MultiplyIncomesCurrentAboveBelowShafts, position = Position.MineShaft, level = 1 });
+            foreach (int floor in new[] { 0, 2 })
+                data.mine[0].profile.Add(new Profile { position = Position.MineShaft, experience = Experience.Expert, skill = Skill.MultiplyIncomesCurrentAboveBelowShafts,
+                    effective = 2, cooldown = 540, maintain = 30, assign = true, floor = floor, price = 100 });
+        });
+        MineShaft middle = Controller.instance.MineShafts[1];
+        play.Run("tap MineShaft[0].ManagerSkill false");
+        Assert.Equal(2, middle.Boosts.bonusTotalExtraction);
+
+        // The idle one on the third shaft leaves; the first one's bonus stays.
+        play.Run("click MineShaft[2].managerButton");
+        play.Run("tap " + Row("assignContent") + ".Unassign");
+        Assert.Equal(2, middle.Boosts.bonusTotalExtraction);
+    }
+
+    [Fact]
     public void MergeUsesUpThreeOfARankForOneOfTheNextRank()
     {
         using Play play = new Play();
@@ -162,6 +186,10 @@ public class ManagerTests
         for (int i = 0; i < 12; i++)
             play.Run("tap Manager.HireManager false");
         play.Run("tap Manager.CloseManagerPopup");
+
+        // A card left in a slot while the tab is left is listed once on the way back.
+        play.Run("tap Manager.OverviewDisplay", "tap Manager.MergeDisplay", "tap MergeItem[0].Tap", "tap Manager.OverviewDisplay", "tap Manager.MergeDisplay");
+        Assert.Equal(Manager.instance.Profiles.Count(p => !p.assign && p.experience != Experience.Expert), All<MergeItem>().Count);
 
         foreach (string pay in new[] { "tap Manager.ButtonMergeByCash", "tap Manager.ButtonVideoMergeConfirm" })
         {
@@ -186,7 +214,11 @@ public class ManagerTests
                 Assert.Equal(rank + 1, Assert.Single(added).experience);
                 string result = "Graphic/popup.overviewPopup/panelMerge/evolvePos/MergeItem(Clone)/experienceLabel";
                 Assert.NotNull(play.Label(result));
-                play.Run("tap MergeItem[" + (All<MergeItem>().Count - 1) + "].Tap");
+                // A tap on the list puts the result away, and so does leaving the tab.
+                if (pay.EndsWith("ByCash"))
+                    play.Run("tap MergeItem[" + (All<MergeItem>().Count - 1) + "].Tap");
+                else
+                    play.Run("tap Manager.OverviewDisplay", "tap Manager.MergeDisplay");
                 Assert.Null(play.Label(result));
             }
         }

@@ -135,6 +135,13 @@ public class ShopTests
         play.Run("wait 12");
         Assert.Empty(Boost.instance.ItemBoosts);
         Assert.Equal(1f, Boost.instance.BoostEffective);
+
+        // A video in the second after an item runs out: the item still goes, the ad boost stays.
+        play.Run("tap Controller.InventoryDisplay", "tap Inventory.UseItem 0");
+        play.RestartWithEditedSave(data => data.mine[0].itemBoost[0].boostRemaining = 2);
+        play.Run("tap Boost.OpenBoostPopup", "wait 0.5", "tap Boost.AddAdsBoost", "wait 1", "tap Boost.AddAdsBoost", "wait 2");
+        Assert.Empty(Boost.instance.ItemBoosts);
+        Assert.Equal(2f, Boost.instance.BoostEffective);
     }
 
     [Fact]
