@@ -18,7 +18,7 @@ public class Controller : MonoBehaviour
     private int superCash, offlineCashFactor = 1;
     private int upgradeElevatorStep = 1, upgradeMineShaftStep = 1, upgradeWarehouseStep = 1,
         targetUpgradeStep, lastOfflineDuration;
-    private bool firstStartGame, elevatorPropertyDisplay, warehousePropertyDisplay, mineShaftPropertyDisplay;
+    private bool started, elevatorPropertyDisplay, warehousePropertyDisplay, mineShaftPropertyDisplay;
     private Mineral mineral;
     private Database.Data data;
     private MineShaft targetMineShaft;
@@ -105,7 +105,7 @@ public class Controller : MonoBehaviour
     /// </summary>
     private void Start()
     {
-        firstStartGame = true;
+        started = true;
         data = Database.instance.GetData;
 
         if (data.pigGift)
@@ -541,24 +541,24 @@ public class Controller : MonoBehaviour
             return;
         }
 
-        int totalItemBoost = 0;
+        int totalBoost = 0;
 
         itemBoost = data.mine[data.targetMine].itemBoost;
         for (int i = 0; i < itemBoost.Count; i++)
-            totalItemBoost += itemBoost[i].boostEffective;
+            totalBoost += itemBoost[i].boostEffective;
 
         // With no item boosts the multiplier starts at 1 instead of 0. Forever and ad boosts then
         // multiply it. For example, item effects of 2 and 3, foreverBoost 2 and ad effect 2 give
         // (2+3)*2*2 = 20.
-        if (totalItemBoost == 0)
-            totalItemBoost = 1;
+        if (totalBoost == 0)
+            totalBoost = 1;
 
-        totalItemBoost *= (data.foreverBoost == 0 ? 1 : data.foreverBoost);
+        totalBoost *= (data.foreverBoost == 0 ? 1 : data.foreverBoost);
 
         if (data.mine[data.targetMine].adsBoostRemaining > 0)
-            totalItemBoost *= setting.boost.effective;
+            totalBoost *= setting.boost.effective;
 
-        offlineCash = idleCash * offTime * totalItemBoost * data.idleCashBoost;
+        offlineCash = idleCash * offTime * totalBoost * data.idleCashBoost;
 
         if (offlineCash == 0)
             return;
@@ -576,22 +576,22 @@ public class Controller : MonoBehaviour
     /// </summary>
     public string GetFullOfflineCash()
     {
-        int totalItemBoost = 0;
+        int totalBoost = 0;
         double fullOfflineCash = 0;
 
         itemBoost = data.mine[data.targetMine].itemBoost;
         for (int i = 0; i < itemBoost.Count; i++)
-            totalItemBoost += itemBoost[i].boostEffective;
+            totalBoost += itemBoost[i].boostEffective;
 
-        if (totalItemBoost == 0)
-            totalItemBoost = 1;
+        if (totalBoost == 0)
+            totalBoost = 1;
 
-        totalItemBoost *= (data.foreverBoost == 0 ? 1 : data.foreverBoost);
+        totalBoost *= (data.foreverBoost == 0 ? 1 : data.foreverBoost);
 
         if (data.mine[data.targetMine].adsBoostRemaining > 0)
-            totalItemBoost *= setting.boost.effective;
+            totalBoost *= setting.boost.effective;
 
-        fullOfflineCash = idleCash * setting.configuration.maxStorageTime * totalItemBoost * data.idleCashBoost;
+        fullOfflineCash = idleCash * setting.configuration.maxStorageTime * totalBoost * data.idleCashBoost;
 
         return Utilities.ConvertCash(fullOfflineCash);
     }
@@ -669,9 +669,7 @@ public class Controller : MonoBehaviour
         if (fenceGroup[index].Property.process)
             return;
 
-        double price = fenceGroup[index].Property.cashPrice;
-
-        fenceGroup[index].CanUnlock(price <= cash);
+        fenceGroup[index].CanUnlock(fenceGroup[index].Property.cashPrice <= cash);
     }
 
     public void CheckHireManager()
@@ -704,7 +702,7 @@ public class Controller : MonoBehaviour
         {
             MyAdvertisement.instance.ShowReward(() =>
             {
-                DoubeIdleCash();
+                DoubleIdleCash();
                 Tracking.instance.AdsRevenue("DoubleOfflineCash");
             },
             () =>
@@ -720,7 +718,7 @@ public class Controller : MonoBehaviour
         }
     }
 
-    private void DoubeIdleCash()
+    private void DoubleIdleCash()
     {
         offlineCashFactor = 2;
 
@@ -991,9 +989,9 @@ public class Controller : MonoBehaviour
 
         // A new shaft is level 1 with a floor equal to its zero-based index. The elevator cable is
         // then extended to cover floorOffset = offset * count.
-        float exploitedPointX = mineShafts[mineShafts.Count - 1].ExploitedPoint.x - mineShafts[mineShafts.Count - 1].GatheringPoint.x;
+        float distance = mineShafts[mineShafts.Count - 1].ExploitedPoint.x - mineShafts[mineShafts.Count - 1].GatheringPoint.x;
         float mineMultiplier = model.GetMineMultiplier((Mineral)data.targetMine, data.mine[data.targetMine].resetCount);
-        MineShaft.Properties prop = model.GetMineShaftProperty(exploitedPointX, mineShafts.Count - 1, 1, 0, mineMultiplier);
+        MineShaft.Properties prop = model.GetMineShaftProperty(distance, mineShafts.Count - 1, 1, 0, mineMultiplier);
 
         mineShafts[mineShafts.Count - 1].Property = prop;
         mineShafts[mineShafts.Count - 1].Initialize(this);
@@ -1012,8 +1010,7 @@ public class Controller : MonoBehaviour
             if (mineShafts[mineShafts.Count - 2].Profiles.maintainRemaining > 0)
                 if (mineShafts[mineShafts.Count - 2].Profiles.skill == Skill.MultiplyIncomesCurrentAboveBelowShafts)
                 {
-                    int effective = mineShafts[mineShafts.Count - 2].Profiles.effective;
-                    mineShafts[mineShafts.Count - 1].BonusTotalExtraction(effective);
+                    mineShafts[mineShafts.Count - 1].BonusTotalExtraction(mineShafts[mineShafts.Count - 2].Profiles.effective);
                 }
 
         if (mineShafts.Count >= 3 && !data.pigGift)
@@ -1067,7 +1064,7 @@ public class Controller : MonoBehaviour
         if (cash < upgradePrice)
             return;
 
-        float exploitedPointX = targetMineShaft.ExploitedPoint.x - targetMineShaft.GatheringPoint.x;
+        float distance = targetMineShaft.ExploitedPoint.x - targetMineShaft.GatheringPoint.x;
         int addSuperCash = model.GetSuperCashBonus(targetMineShaft.Property.level + targetUpgradeStep, targetMineShaft.Property.level, Position.MineShaft);
 
         if (addSuperCash > 0)
@@ -1080,7 +1077,7 @@ public class Controller : MonoBehaviour
         float mineMultiplier = model.GetMineMultiplier((Mineral)data.targetMine, data.mine[data.targetMine].resetCount);
 
         MineShaft.Properties oldProp = targetMineShaft.Property;
-        MineShaft.Properties newProp = model.GetMineShaftProperty(exploitedPointX, targetMineShaft.Property.floor, targetMineShaft.Property.level, targetUpgradeStep, mineMultiplier);
+        MineShaft.Properties newProp = model.GetMineShaftProperty(distance, targetMineShaft.Property.floor, targetMineShaft.Property.level, targetUpgradeStep, mineMultiplier);
         targetMineShaft.Upgrade(newProp);
 
         SetCash(-upgradePrice);
@@ -1270,7 +1267,7 @@ public class Controller : MonoBehaviour
             Database.instance.SetData(data);
         }
 
-        if (!paused && firstStartGame)
+        if (!paused && started)
         {
             // On resume the active fence gets the paused time so its countdown catches up. The
             // bounds check skips this once every fence has been passed.

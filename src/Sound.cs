@@ -16,7 +16,7 @@ public class Sound : MonoBehaviour {
     /// <summary>
     /// Tap counter for Cheat. Every fifth call passes through.
     /// </summary>
-    private int i;
+    private int cheatTaps;
     private bool muteMusic;
     private bool muteSound;
     [SerializeField] private Audio[] audios;
@@ -107,8 +107,8 @@ public class Sound : MonoBehaviour {
 
     // ######################################## //
     public void Cheat() {
-        i++;
-        if(i % 5 == 0) {
+        cheatTaps++;
+        if(cheatTaps % 5 == 0) {
             Controller.instance.Cheat();
         }
     }

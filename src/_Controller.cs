@@ -327,9 +327,7 @@ public class _Controller : MonoBehaviour
 
         if (cash < price) return;
 
-        float distance = targetMineShaft.Distance;
-
-        targetMineShaft.Upgrade(_System.instance.GetMineShaftProperties(distance, targetMineShaft.Property.floor, targetMineShaft.Property.level + targetUpgradeStep,1f));
+        targetMineShaft.Upgrade(_System.instance.GetMineShaftProperties(targetMineShaft.Distance, targetMineShaft.Property.floor, targetMineShaft.Property.level + targetUpgradeStep,1f));
         SetCash(-price);
         MineShaftPropertiesDisplay(targetMineShaft);
         UpdateIdleCash();
@@ -423,9 +421,7 @@ public class _Controller : MonoBehaviour
 
         if (cash < price) return;
 
-        float distance = warehouse.Distance;
-
-        warehouse.Upgrade(_System.instance.GetWarehouseProperties(distance, warehouse.Property.level + targetUpgradeStep));
+        warehouse.Upgrade(_System.instance.GetWarehouseProperties(warehouse.Distance, warehouse.Property.level + targetUpgradeStep));
         SetCash(-price);
         WarehousePropertiesDisplay();
         UpdateIdleCash();
@@ -454,9 +450,7 @@ public class _Controller : MonoBehaviour
         upgradePrice -= (upgradePrice / 100d) * warehouse.Boosts.upgradeCost;
         upgradePrice = Math.Round(upgradePrice);
 
-        float distance = warehouse.Distance;
-
-        _Warehouse.Properties after = _System.instance.GetWarehouseProperties(distance, warehouse.Property.level + targetUpgradeStep);
+        _Warehouse.Properties after = _System.instance.GetWarehouseProperties(warehouse.Distance, warehouse.Property.level + targetUpgradeStep);
 
         graphic.LevelDisplay(warehouse.Property.level, Position.Warehouse);
         graphic.NextBoostAtLevelDisplay(_System.instance.GetNextBoostAtLevel(warehouse.Property.level, Position.Warehouse), warehouse.Property.level, configuration.warehouse.maxLevel, Position.Warehouse);
@@ -529,9 +523,7 @@ public class _Controller : MonoBehaviour
         upgradePrice -= (upgradePrice / 100d) * mineShaft.Boosts.upgradeCost;
         upgradePrice = Math.Round(upgradePrice);
 
-        float distance = mineShaft.Distance;
-
-        _MineShaft.Properties after = _System.instance.GetMineShaftProperties(distance, mineShaft.Property.floor, mineShaft.Property.level + targetUpgradeStep,1f);
+        _MineShaft.Properties after = _System.instance.GetMineShaftProperties(mineShaft.Distance, mineShaft.Property.floor, mineShaft.Property.level + targetUpgradeStep,1f);
 
         graphic.LevelDisplay(mineShaft.Property.level, Position.MineShaft);
         graphic.NextBoostAtLevelDisplay(_System.instance.GetNextBoostAtLevel(mineShaft.Property.level, Position.MineShaft), mineShaft.Property.level, configuration.mineShaft.maxLevel, Position.MineShaft);

@@ -12,7 +12,7 @@ public class _Events : MonoBehaviour
     int unlockCondition, targetUpgradeStep;
     _Database.Data data;
     List<_EventMineShaft> mineShafts;
-    bool firstStartGame, missionComplete;
+    bool started, missionComplete;
     bool elevatorPropertyDisplay, warehousePropertyDisplay, mineShaftPropertyDisplay;
     _EventMineShaft targetMineShaft;
 
@@ -67,7 +67,7 @@ public class _Events : MonoBehaviour
 
     void Start()
     {
-		firstStartGame = true;
+		started = true;
         data = _Database.instance.GetData;
 
         switch (data.missionTYPE)
@@ -128,15 +128,15 @@ public class _Events : MonoBehaviour
         if (offlineTime == 0 || offlineTime < configuration.general.minStorageTime)
             return;
 
-        int rewarded = 1;
+        int boostFactor = 1;
         // While the ad boost still has time left, offline earnings are doubled. This is separate
         // from the doubling offered by the rewarded video.
         if (data.adsBoostRemaining > 0)
-            rewarded = 2;
+            boostFactor = 2;
 
         // For example, idleCash 30 over 120 seconds with the boost active gives 30 * 120 * 2 =
         // 7200.
-        offlineCash = idleCash * offlineTime * rewarded;
+        offlineCash = idleCash * offlineTime * boostFactor;
         // When no managers are producing, idleCash is 0, so the collect popup is skipped.
         if (offlineCash == 0)
             return;
@@ -335,7 +335,7 @@ public class _Events : MonoBehaviour
         {
             MyAdvertisement.instance.ShowReward(() =>
             {
-                DoubeIdleCash();
+                DoubleIdleCash();
                 Tracking.instance.AdsRevenue("DoubleOfflineCash");
             },
             () =>
@@ -351,7 +351,7 @@ public class _Events : MonoBehaviour
         }
     }
 
-    void DoubeIdleCash()
+    void DoubleIdleCash()
     {
         offlineCashFactor = 2;
         graphic.OfflineCashDisplay(offlineCash * offlineCashFactor);
@@ -363,8 +363,7 @@ public class _Events : MonoBehaviour
         // Only an undoubled collection is passed to the recollect offer.
         if (offlineCashFactor == 1)
         {
-            int time = Utilities.GetOfflineTime(data.offline);
-            recollect.Initialize(time, offlineCash);
+            recollect.Initialize(Utilities.GetOfflineTime(data.offline), offlineCash);
         }
 
         // The factor is reset after paying out, so the next collection starts undoubled.
@@ -491,8 +490,8 @@ public class _Events : MonoBehaviour
         data.mineShaft.Add(mineShaftProperty);
 
         // The cable length covers every shaft. For example, 4 shafts with an offset of 3 gives 12.
-        float mineShaftOffset = configuration.mineShaft.mineShaftOffset * mineShafts.Count;
-        double totalPerformance = _EventSystem.instance.GetTotalPerformance(1, mineShaftOffset, elevator.Property.movementSpeed, elevator.Property.loadingSpeed, elevator.Property.load);
+        float floorOffset = configuration.mineShaft.mineShaftOffset * mineShafts.Count;
+        double totalPerformance = _EventSystem.instance.GetTotalPerformance(1, floorOffset, elevator.Property.movementSpeed, elevator.Property.loadingSpeed, elevator.Property.load);
 
         elevator.UpdateCable(totalPerformance);
         Sound.instance.Play("Explosion");
@@ -520,8 +519,7 @@ public class _Events : MonoBehaviour
         if (fenceGroup[fenceIndex].Property.process)
             return;
 
-        double cashPrice = fenceGroup[fenceIndex].Property.cashPrice;
-        fenceGroup[fenceIndex].CanUnlock(cashPrice <= cash);
+        fenceGroup[fenceIndex].CanUnlock(fenceGroup[fenceIndex].Property.cashPrice <= cash);
     }
 
     public void CheckUpdateMineShaft()
@@ -566,25 +564,24 @@ public class _Events : MonoBehaviour
 
     public void CheckHireManager()
     {
-        // This local shadows the cash field; the player's balance is read as this.cash.
-        double cash = 0;
+        double price = 0;
         if (manager.ElevatorManagerDisplay)
         {
-            cash = system.GetManagerPrice(data.elevatorRecruitment, Position.Elevator);
+            price = system.GetManagerPrice(data.elevatorRecruitment, Position.Elevator);
         }
 
         if (manager.MineShaftManagerDisplay)
         {
-            cash = system.GetManagerPrice(data.mineShaftRecruitment, Position.MineShaft);
+            price = system.GetManagerPrice(data.mineShaftRecruitment, Position.MineShaft);
         }
 
         if (manager.WarehouseManagerDisplay)
         {
-            cash = system.GetManagerPrice(data.warehouseRecruitment, Position.Warehouse);
+            price = system.GetManagerPrice(data.warehouseRecruitment, Position.Warehouse);
         }
         
         // The price shown is for whichever manager panel is open.
-        manager.UpdateHireManager(cash, cash <= this.cash);
+        manager.UpdateHireManager(price, price <= cash);
     }
 
     public void SetUpgradeElevatorStep(int step)
@@ -628,8 +625,7 @@ public class _Events : MonoBehaviour
         price -= (price / 100) * targetMineShaft.Boosts.upgradeCost;
         if (cash < price)
             return;
-        float distance = targetMineShaft.Distance;
-        targetMineShaft.Upgrade(_EventSystem.instance.GetMineShaftProperties(distance, targetMineShaft.Property.floor, targetMineShaft.Property.level + targetUpgradeStep, 1));
+        targetMineShaft.Upgrade(_EventSystem.instance.GetMineShaftProperties(targetMineShaft.Distance, targetMineShaft.Property.floor, targetMineShaft.Property.level + targetUpgradeStep, 1));
         SetCash(-price);
         MineShaftPropertiesDisplay(targetMineShaft);
         UpdateIdleCash();
@@ -721,8 +717,7 @@ public class _Events : MonoBehaviour
         price -= (price / 100) * warehouse.Boosts.upgradeCost;
         if (cash < price)
             return;
-        float distance = warehouse.Distance;
-        warehouse.Upgrade(_EventSystem.instance.GetWarehouseProperties(distance, warehouse.Property.level + targetUpgradeStep));
+        warehouse.Upgrade(_EventSystem.instance.GetWarehouseProperties(warehouse.Distance, warehouse.Property.level + targetUpgradeStep));
         SetCash(-price);
         WarehousePropertiesDisplay();
         UpdateIdleCash();
@@ -749,8 +744,7 @@ public class _Events : MonoBehaviour
         double price = _EventSystem.instance.GetUpgradePrice(warehouse.Property.level, targetUpgradeStep, Position.Warehouse, 0);
         price -= (price / 100) * warehouse.Boosts.upgradeCost;
         price = Math.Round(price);
-        float distance = warehouse.Distance;
-        _EventWarehouse.Properties nextLevelProperties = _EventSystem.instance.GetWarehouseProperties(distance, warehouse.Property.level + targetUpgradeStep);
+        _EventWarehouse.Properties nextLevelProperties = _EventSystem.instance.GetWarehouseProperties(warehouse.Distance, warehouse.Property.level + targetUpgradeStep);
         graphic.LevelDisplay(warehouse.Property.level, Position.Warehouse);
         graphic.NextBoostAtLevelDisplay(_EventSystem.instance.GetNextBoostAtLevel(warehouse.Property.level, Position.Warehouse), warehouse.Property.level, configuration.warehouse.maxLevel, Position.Warehouse);
         graphic.LevelSlideDisplay(warehouse.Property.level, _EventSystem.instance.GetNextBoostAtLevel(warehouse.Property.level, Position.Warehouse), _EventSystem.instance.GetLastBoostAtLevel(warehouse.Property.level, Position.Warehouse), targetUpgradeStep, Position.Warehouse);
@@ -815,8 +809,7 @@ public class _Events : MonoBehaviour
         double price = _EventSystem.instance.GetUpgradePrice(mineShaft.Property.level, targetUpgradeStep, Position.MineShaft, mineShaft.Property.floor);
         price -= (price / 100) * mineShaft.Boosts.upgradeCost;
         price = Math.Round(price);
-        float distance = mineShaft.Distance;
-        _EventMineShaft.Properties nextLevelProperties = _EventSystem.instance.GetMineShaftProperties(distance, mineShaft.Property.floor, mineShaft.Property.level + targetUpgradeStep, 1);
+        _EventMineShaft.Properties nextLevelProperties = _EventSystem.instance.GetMineShaftProperties(mineShaft.Distance, mineShaft.Property.floor, mineShaft.Property.level + targetUpgradeStep, 1);
         graphic.LevelDisplay(mineShaft.Property.level, Position.MineShaft);
         graphic.NextBoostAtLevelDisplay(_EventSystem.instance.GetNextBoostAtLevel(mineShaft.Property.level, Position.MineShaft), mineShaft.Property.level, configuration.mineShaft.maxLevel, Position.MineShaft);
         graphic.LevelSlideDisplay(mineShaft.Property.level, _EventSystem.instance.GetNextBoostAtLevel(mineShaft.Property.level, Position.MineShaft), _EventSystem.instance.GetLastBoostAtLevel(mineShaft.Property.level, Position.MineShaft), targetUpgradeStep, Position.MineShaft);
@@ -923,7 +916,7 @@ public class _Events : MonoBehaviour
         }
         else
         {
-			if(firstStartGame)
+			if(started)
 			{
 				// On resume, the fence countdown catches up for the time spent in the background,
 				// and offline cash is offered again.
