@@ -157,8 +157,7 @@ public class Manager : MonoBehaviour
     public int GetSuperManagerEffective(Skill skill)
     {
         int ownerLevel = cards.Find(target => { return target.skill == skill; }).level;
-        int effective = Array.Find(setting.superManagerConfig.superManagerProfile, target => { return target.level == ownerLevel && target.skill == skill; }).effective;
-        return effective;
+        return Array.Find(setting.superManagerConfig.superManagerProfile, target => { return target.level == ownerLevel && target.skill == skill; }).effective;
     }
 
     /// <summary>
@@ -167,8 +166,7 @@ public class Manager : MonoBehaviour
     public int GetSuperManagerCooldown(Skill skill)
     {
         int ownerLevel = cards.Find(target => { return target.skill == skill; }).level;
-        int cooldown = Array.Find(setting.superManagerConfig.superManagerProfile, target => { return target.level == ownerLevel && target.skill == skill; }).cooldown;
-        return cooldown;
+        return Array.Find(setting.superManagerConfig.superManagerProfile, target => { return target.level == ownerLevel && target.skill == skill; }).cooldown;
     }
 
     /// <summary>
@@ -177,8 +175,7 @@ public class Manager : MonoBehaviour
     public int GetSuperManagerDuration(Skill skill)
     {
         int ownerLevel = cards.Find(target => { return target.skill == skill; }).level;
-        int duration = Array.Find(setting.superManagerConfig.superManagerProfile, target => { return target.level == ownerLevel && target.skill == skill; }).duration;
-        return duration;
+        return Array.Find(setting.superManagerConfig.superManagerProfile, target => { return target.level == ownerLevel && target.skill == skill; }).duration;
     }
 
     /// <summary>
@@ -398,18 +395,15 @@ public class Manager : MonoBehaviour
         switch (position)
         {
             case Position.Elevator:
-                Profile elevatorProfile = Controller.instance.GetPresidentProfile(Position.Elevator);
-                profiles.Add(elevatorProfile);
+                profiles.Add(Controller.instance.GetPresidentProfile(Position.Elevator));
                 break;
 
             case Position.Warehouse:
-                Profile warehouseProfile = Controller.instance.GetPresidentProfile(Position.Warehouse);
-                profiles.Add(warehouseProfile);
+                profiles.Add(Controller.instance.GetPresidentProfile(Position.Warehouse));
                 break;
 
             case Position.MineShaft:
-                Profile mineShaftProfile = Controller.instance.GetPresidentProfile(Position.MineShaft);
-                profiles.Add(mineShaftProfile);
+                profiles.Add(Controller.instance.GetPresidentProfile(Position.MineShaft));
                 break;
         }
     }
@@ -449,8 +443,7 @@ public class Manager : MonoBehaviour
     /// </summary>
     public void HireManagerNoJuniorByCash()
     {
-        int currentCash = Controller.instance.GetSuperCash;
-        if (25 > currentCash)
+        if (25 > Controller.instance.GetSuperCash)
         {
             Notify.instance.ShowNotification("Not enough cash.");
             Sound.instance.Play("Notification");
@@ -607,9 +600,9 @@ public class Manager : MonoBehaviour
                 confirm.effective.text = "Instant " + Utilities.ConvertCash(bonus) + " Cash";
                 break;
             case Skill.SpawnBonusCashEveryFiveSeconds:
-                double incomesPerSecoond = Controller.instance.GetIdleCash();
+                double incomesPerSecond = Controller.instance.GetIdleCash();
                 // Shown as income per second times effective, e.g. 40/s × 5 = 200 per spawn.
-                confirm.effective.text = "Spawn " + Utilities.ConvertCash(incomesPerSecoond * profile.effective) + " Cash Every 5 Seconds";
+                confirm.effective.text = "Spawn " + Utilities.ConvertCash(incomesPerSecond * profile.effective) + " Cash Every 5 Seconds";
                 break;
             case Skill.MultiplyIncomesCurrentAboveBelowShafts: confirm.effective.text = "x" + profile.effective + " Incomes Current, Above, Below Shafts"; break;
         }
@@ -654,8 +647,7 @@ public class Manager : MonoBehaviour
     /// </summary>
     public void ButtonOKReset()
     {
-        int currentCash = Controller.instance.GetSuperCash;
-        if (priceReset > currentCash)
+        if (priceReset > Controller.instance.GetSuperCash)
         {
             Notify.instance.ShowNotification("Not enough cash.");
             Sound.instance.Play("Notification");
@@ -732,19 +724,19 @@ public class Manager : MonoBehaviour
     /// </summary>
     private void CreateProfile (Transform parent, Profile profile)
     {
-        GameObject pool = pools.Find(target => { return !target.activeSelf; });
-        if (pool != null)
+        GameObject item = pools.Find(target => { return !target.activeSelf; });
+        if (item != null)
         {
-            pool.SetActive(true);
-            pool.GetComponent<RectTransform>().SetParent(parent);
+            item.SetActive(true);
+            item.GetComponent<RectTransform>().SetParent(parent);
         }
         else
         {
-            pool = Instantiate(profileItem, parent);
-            pools.Add(pool);
+            item = Instantiate(profileItem, parent);
+            pools.Add(item);
         }
-        pool.transform.SetAsFirstSibling();
-        pool.GetComponent<ProfileItem>().Initialize(profile);
+        item.transform.SetAsFirstSibling();
+        item.GetComponent<ProfileItem>().Initialize(profile);
         // Scrolls the unassigned list back to its top so the new item can be seen.
         unassignContent.anchoredPosition = new Vector2(0, 0);
     }
@@ -774,20 +766,20 @@ public class Manager : MonoBehaviour
     {
         DisplayTab(true);
 
-        GameObject pool = null;
+        GameObject row = null;
         double totalExtractionShaft = 0f;
         
-        pool = Instantiate(overviewItem, overviewContent);
-        overviews.Add(pool.GetComponent<OverviewItem>());
+        row = Instantiate(overviewItem, overviewContent);
+        overviews.Add(row.GetComponent<OverviewItem>());
         overviews[overviews.Count - 1].Initialize(elevator.Profiles, Position.Elevator, elevator.Property.totalTransportation, elevator.Property.level);
-        pool = Instantiate(overviewItem, overviewContent);
-        overviews.Add(pool.GetComponent<OverviewItem>());
+        row = Instantiate(overviewItem, overviewContent);
+        overviews.Add(row.GetComponent<OverviewItem>());
         overviews[overviews.Count - 1].Initialize(warehouse.Profiles, Position.Warehouse, warehouse.Property.totalTransportation, warehouse.Property.level);
         mineShafts = Controller.instance.MineShafts;
         for (int i = 0; i < mineShafts.Count; i++)
         {
-            pool = Instantiate(overviewItem, overviewContent);
-            overviews.Add(pool.GetComponent<OverviewItem>());
+            row = Instantiate(overviewItem, overviewContent);
+            overviews.Add(row.GetComponent<OverviewItem>());
             overviews[overviews.Count -1].Initialize(mineShafts[i].Profiles, Position.MineShaft, mineShafts[i].Property.totalExtraction, mineShafts[i].Property.level);
             totalExtractionShaft += mineShafts[i].Property.totalExtraction;
         }
@@ -894,9 +886,9 @@ public class Manager : MonoBehaviour
 
     private void CreateProfileMerge(Profile profile)
     {
-        GameObject pool = Instantiate(mergeItem, mergeContent);
-        pool.transform.SetAsFirstSibling();
-        pool.GetComponent<MergeItem>().Initialize(profile);
+        GameObject item = Instantiate(mergeItem, mergeContent);
+        item.transform.SetAsFirstSibling();
+        item.GetComponent<MergeItem>().Initialize(profile);
         mergeContent.anchoredPosition = new Vector2(0, 0);
     }
 
@@ -1127,8 +1119,7 @@ public class Manager : MonoBehaviour
     /// </summary>
     public void ButtonMergeByCash()
     {
-        int currentCash = Controller.instance.GetSuperCash;
-        if (10 > currentCash)
+        if (10 > Controller.instance.GetSuperCash)
         {
             Notify.instance.ShowNotification("Not enough cash.");
             Sound.instance.Play("Notification");
@@ -1197,16 +1188,16 @@ public class Manager : MonoBehaviour
     private void CreateNewManager()
     {
         isSuccess = true;
-        int rate = Random.Range(0, 100);
-        if (rate < totalRate)
+        int roll = Random.Range(0, 100);
+        if (roll < totalRate)
         {
             Position position;
-            int rateposition = Random.Range(0, 3);
-            if (rateposition == 0)
+            int positionRoll = Random.Range(0, 3);
+            if (positionRoll == 0)
             {
                 position = Position.Elevator;
             }
-            else if (rateposition == 1)
+            else if (positionRoll == 1)
             {
                 position = Position.MineShaft;
             }
@@ -1217,15 +1208,15 @@ public class Manager : MonoBehaviour
 
             // Relies on Experience values running in rank order. Executive is mapped to Expert
             // explicitly.
-            Experience nextExperice = (Experience)((int)curLevel + 1);
-            if (curLevel == Experience.Executive) nextExperice = Experience.Expert;
+            Experience nextExperience = (Experience)((int)curLevel + 1);
+            if (curLevel == Experience.Executive) nextExperience = Experience.Expert;
 
             // The new manager is priced from the most expensive of the three materials.
             double priceOfManager = listMerges[0].GetComponent<MergeItem>().profile.price;
             if (priceOfManager < listMerges[1].GetComponent<MergeItem>().profile.price) priceOfManager = listMerges[1].GetComponent<MergeItem>().profile.price;
             if (priceOfManager < listMerges[2].GetComponent<MergeItem>().profile.price) priceOfManager = listMerges[2].GetComponent<MergeItem>().profile.price;
 
-            Profile newProfile = Controller.instance.GetManagerProfile(nextExperice, position, priceOfManager);
+            Profile newProfile = Controller.instance.GetManagerProfile(nextExperience, position, priceOfManager);
             resultMeger = Instantiate(mergeItem);
             resultMeger.transform.SetParent(evolvePos);
             resultMeger.transform.localScale = new Vector3(1.5f, 1.5f, 1f);
