@@ -180,7 +180,7 @@ public class Gacha : MonoBehaviour
 
     private void CardItemDisplay()
     {
-        ManagerCard cache = null;
+        ManagerCard ownedCard = null;
         // Slots beyond the number of distinct cards drawn are hidden. Draws with more entries than
         // slots are not shown past the last slot.
         for (int i = 0; i < properties.Length; i++)
@@ -191,32 +191,32 @@ public class Gacha : MonoBehaviour
 
                 // This is read after Apply has already added the new cards, so the level and
                 // progress shown include this chest.
-                cache = Manager.instance.Cards.Find(target => target.skill == managerCards[i].skill);
+                ownedCard = Manager.instance.Cards.Find(target => target.skill == managerCards[i].skill);
 
                 // Looks up the card count needed for the next level. The config must contain an
                 // entry for level + 1, otherwise Find returns a default value whose cards is used
                 // as the divisor.
                 int max = System.Array.Find(setting.superManagerConfig.superManagerCard,
-                                            target => target.level == cache.level + 1).cards;
+                                            target => target.level == ownedCard.level + 1).cards;
 
-                properties[i].cardLevel.text = "Level " + cache.level.ToString();
+                properties[i].cardLevel.text = "Level " + ownedCard.level.ToString();
                 // The level-up marker appears when the cards received exceed the progress left
                 // over, which means a level was crossed, except at max level.
-                properties[i].levelUp.SetActive(cache.addCard > cache.leftCard && cache.level < setting.superManagerConfig.maxLevel);
+                properties[i].levelUp.SetActive(ownedCard.addCard > ownedCard.leftCard && ownedCard.level < setting.superManagerConfig.maxLevel);
 
-                if (cache.level == setting.superManagerConfig.maxLevel)
+                if (ownedCard.level == setting.superManagerConfig.maxLevel)
                 {
                     properties[i].cardProcess.text = "Max";
                     properties[i].rect.sizeDelta = new Vector2(100, 28);
                 }
                 else
                 {
-                    properties[i].cardProcess.text = cache.leftCard.ToString() + "/" + max.ToString();
+                    properties[i].cardProcess.text = ownedCard.leftCard.ToString() + "/" + max.ToString();
 
                     // This is a percentage width on a 100-unit bar. Any nonzero progress is raised
                     // to at least 28 so the rounded fill stays visible, while zero stays empty.
                     // For example, 3 of 20 cards gives 15, which shows as 28.
-                    float percent = 100 * (cache.leftCard / (float)max);
+                    float percent = 100 * (ownedCard.leftCard / (float)max);
                     if (percent == 0)
                     {
                         properties[i].rect.sizeDelta = new Vector2(0, 28);

@@ -156,9 +156,9 @@ public class OverviewItem : MonoBehaviour {
                 break;
 
             case Skill.SpawnBonusCashEveryFiveSeconds:
-                double currentCash = Controller.instance.GetIdleCash();
+                double idleCash = Controller.instance.GetIdleCash();
                 // Based on idle cash at the moment the row is built.
-                effective.text = $"Spawn {Utilities.ConvertCash(currentCash * profile.effective)} Cash Every 5 Seconds";
+                effective.text = $"Spawn {Utilities.ConvertCash(idleCash * profile.effective)} Cash Every 5 Seconds";
                 break;
 
             case Skill.MultiplyIncomesCurrentAboveBelowShafts:

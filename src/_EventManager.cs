@@ -428,21 +428,21 @@ public class _EventManager : MonoBehaviour
 	/// </summary>
 	private void CreateProfile(Transform parent, Profile profile)
 	{
-		GameObject t_profileItem = pools.Find(target => !target.activeSelf);
+		GameObject item = pools.Find(target => !target.activeSelf);
 
-		if (t_profileItem != null)
+		if (item != null)
 		{
-			t_profileItem.SetActive(true);
-			t_profileItem.GetComponent<RectTransform>().SetParent(parent);
+			item.SetActive(true);
+			item.GetComponent<RectTransform>().SetParent(parent);
 		}
 		else
 		{
-			t_profileItem = Instantiate(profileItem, parent);
-			pools.Add(t_profileItem);
+			item = Instantiate(profileItem, parent);
+			pools.Add(item);
 		}
 
-		t_profileItem.transform.SetAsFirstSibling();
-		t_profileItem.GetComponent<_EventProfileItem>().Initialize(profile);
+		item.transform.SetAsFirstSibling();
+		item.GetComponent<_EventProfileItem>().Initialize(profile);
 	}
 
 	public void CloseManagerPopup()
@@ -476,15 +476,15 @@ public class _EventManager : MonoBehaviour
 	/// </summary>
 	public void OverviewDisplay()
 	{
-		GameObject t_overviewItem = null;
+		GameObject row = null;
 		double totalExtraction = 0;
 
-		t_overviewItem = Instantiate(overviewItem, overviewContent);
-		overviews.Add(t_overviewItem.GetComponent<_EventOverviewItem>());
+		row = Instantiate(overviewItem, overviewContent);
+		overviews.Add(row.GetComponent<_EventOverviewItem>());
 		overviews[overviews.Count - 1].Initialize(elevator.Profiles, Position.Elevator, elevator.Property.totalTransportation, elevator.Property.level);
 
-		t_overviewItem = Instantiate(overviewItem, overviewContent);
-		overviews.Add(t_overviewItem.GetComponent<_EventOverviewItem>());
+		row = Instantiate(overviewItem, overviewContent);
+		overviews.Add(row.GetComponent<_EventOverviewItem>());
 		overviews[overviews.Count - 1].Initialize(warehouse.Profiles, Position.Warehouse, warehouse.Property.totalTransportation, warehouse.Property.level);
 
 		// Also refreshes the shaft list that ActiveAllManager walks.
@@ -492,8 +492,8 @@ public class _EventManager : MonoBehaviour
 
 		for (int a = 0; a < mineShafts.Count; a++)
 		{
-			t_overviewItem = Instantiate(overviewItem, overviewContent);
-			overviews.Add(t_overviewItem.GetComponent<_EventOverviewItem>());
+			row = Instantiate(overviewItem, overviewContent);
+			overviews.Add(row.GetComponent<_EventOverviewItem>());
 			overviews[overviews.Count - 1].Initialize(mineShafts[a].Profiles, Position.MineShaft, mineShafts[a].Property.totalExtraction, mineShafts[a].Property.level);
 			totalExtraction += mineShafts[a].Property.totalExtraction;
 		}
@@ -509,23 +509,23 @@ public class _EventManager : MonoBehaviour
 	/// </summary>
 	public void CheckActiveAll()
 	{
-		int key = 0;
+		int readyCount = 0;
 
 		if (elevator.Profiles != null && elevator.Profiles.cooldownRemaining == 0 && elevator.Profiles.maintainRemaining == 0)
-			key++;
+			readyCount++;
 
 		if (warehouse.Profiles != null && warehouse.Profiles.cooldownRemaining == 0 && warehouse.Profiles.maintainRemaining == 0)
-			key++;
+			readyCount++;
 
 		mineShafts = _Events.instance.MineShafts;
 
 		for (int a = 0; a < mineShafts.Count; a++)
 		{
 			if (mineShafts[a].Profiles != null && mineShafts[a].Profiles.cooldownRemaining == 0 && mineShafts[a].Profiles.maintainRemaining == 0)
-				key++;
+				readyCount++;
 		}
 
-		activeButton.interactable = key > 0;
+		activeButton.interactable = readyCount > 0;
 	}
 
 	/// <summary>

@@ -14,9 +14,9 @@ public class _Manager : MonoBehaviour
 	public bool MineShaftManagerDisplay { get { return mineShaftManagerDisplay; } }
 	public bool WarehouseManagerDisplay { get { return warehouseManagerDisplay; } }
 	private int activeManager;
-	private int elevatorRecruiment;
-	private int warehouseRecruiment;
-	private int mineShaftRecruiment;
+	private int elevatorRecruitment;
+	private int warehouseRecruitment;
+	private int mineShaftRecruitment;
 	private Profile targetSell;
 	private GameObject targetItem;
 	private List<Profile> cache;
@@ -157,7 +157,7 @@ public class _Manager : MonoBehaviour
 		if (mineShaftManagerDisplay)
 		{
 			if (!noJunior)
-				cost = _System.instance.GetManagerPrice(mineShaftRecruiment, Position.MineShaft);
+				cost = _System.instance.GetManagerPrice(mineShaftRecruitment, Position.MineShaft);
 
 			// Loops until a non-Junior is drawn, so it would never end if the profile source could
 			// only return Juniors.
@@ -176,14 +176,14 @@ public class _Manager : MonoBehaviour
 
 			// The count goes up after the price was read, so the next hire of this kind is quoted
 			// at the next step.
-			mineShaftRecruiment++;
+			mineShaftRecruitment++;
 			profiles.Add(profile);
 		}
 
 		if (elevatorManagerDisplay)
 		{
 			if (!noJunior)
-				cost = _System.instance.GetManagerPrice(elevatorRecruiment, Position.Elevator);
+				cost = _System.instance.GetManagerPrice(elevatorRecruitment, Position.Elevator);
 
 			do profile = _System.instance.GetManagerProfile(Position.Elevator, cost);
 			while (noJunior && profile.experience == Experience.Junior);
@@ -197,14 +197,14 @@ public class _Manager : MonoBehaviour
 			}
 			else CreateProfile(unassignContent.transform, profile);
 
-			elevatorRecruiment++;
+			elevatorRecruitment++;
 			profiles.Add(profile);
 		}
 
 		if (warehouseManagerDisplay)
 		{
 			if (!noJunior)
-				cost = _System.instance.GetManagerPrice(warehouseRecruiment, Position.Warehouse);
+				cost = _System.instance.GetManagerPrice(warehouseRecruitment, Position.Warehouse);
 
 			do profile = _System.instance.GetManagerProfile(Position.Warehouse, cost);
 			while (noJunior && profile.experience == Experience.Junior);
@@ -218,7 +218,7 @@ public class _Manager : MonoBehaviour
 			}
 			else CreateProfile(unassignContent.transform, profile);
 
-			warehouseRecruiment++;
+			warehouseRecruitment++;
 			profiles.Add(profile);
 		}
 
@@ -263,13 +263,13 @@ public class _Manager : MonoBehaviour
 		double cost = 0;
 
 		if (elevatorManagerDisplay)
-			cost = _System.instance.GetManagerPrice(elevatorRecruiment, Position.Elevator);
+			cost = _System.instance.GetManagerPrice(elevatorRecruitment, Position.Elevator);
 
 		if (mineShaftManagerDisplay)
-			cost = _System.instance.GetManagerPrice(mineShaftRecruiment, Position.MineShaft);
+			cost = _System.instance.GetManagerPrice(mineShaftRecruitment, Position.MineShaft);
 
 		if (warehouseManagerDisplay)
-			cost = _System.instance.GetManagerPrice(warehouseRecruiment, Position.Warehouse);
+			cost = _System.instance.GetManagerPrice(warehouseRecruitment, Position.Warehouse);
 
 		hireButton.interactable = cash >= cost;
 		hirePriceLabel.text = Utilities.ConvertCash(cost);
@@ -484,21 +484,21 @@ public class _Manager : MonoBehaviour
 	/// </summary>
 	private void CreateProfile(Transform parent, Profile profile)
 	{
-		GameObject t_profileItem = pools.Find(target => !target.activeSelf);
+		GameObject item = pools.Find(target => !target.activeSelf);
 
-		if (t_profileItem != null)
+		if (item != null)
 		{
-			t_profileItem.SetActive(true);
-			t_profileItem.GetComponent<RectTransform>().SetParent(parent);
+			item.SetActive(true);
+			item.GetComponent<RectTransform>().SetParent(parent);
 		}
 		else
 		{
-			t_profileItem = Instantiate(profileItem, parent);
-			pools.Add(t_profileItem);
+			item = Instantiate(profileItem, parent);
+			pools.Add(item);
 		}
 
-		t_profileItem.transform.SetAsFirstSibling();
-		t_profileItem.GetComponent<_ProfileItem>().Initialize(profile);
+		item.transform.SetAsFirstSibling();
+		item.GetComponent<_ProfileItem>().Initialize(profile);
 	}
 
 	public void CloseManagerPopup()
@@ -532,15 +532,15 @@ public class _Manager : MonoBehaviour
 	/// </summary>
 	public void OverviewDisplay()
 	{
-		GameObject t_overviewItem = null;
+		GameObject row = null;
 		double totalExtraction = 0;
 
-		t_overviewItem = Instantiate(overviewItem, overviewContent);
-		overviews.Add(t_overviewItem.GetComponent<_OverviewItem>());
+		row = Instantiate(overviewItem, overviewContent);
+		overviews.Add(row.GetComponent<_OverviewItem>());
 		overviews[overviews.Count - 1].Initialize(elevator.Profiles, Position.Elevator, elevator.Property.totalTransportation, elevator.Property.level);
 
-		t_overviewItem = Instantiate(overviewItem, overviewContent);
-		overviews.Add(t_overviewItem.GetComponent<_OverviewItem>());
+		row = Instantiate(overviewItem, overviewContent);
+		overviews.Add(row.GetComponent<_OverviewItem>());
 		overviews[overviews.Count - 1].Initialize(warehouse.Profiles, Position.Warehouse, warehouse.Property.totalTransportation, warehouse.Property.level);
 
 		// Also refreshes the shaft list that ActiveAllManager walks.
@@ -548,8 +548,8 @@ public class _Manager : MonoBehaviour
 
 		for (int a = 0; a < mineShafts.Count; a++)
 		{
-			t_overviewItem = Instantiate(overviewItem, overviewContent);
-			overviews.Add(t_overviewItem.GetComponent<_OverviewItem>());
+			row = Instantiate(overviewItem, overviewContent);
+			overviews.Add(row.GetComponent<_OverviewItem>());
 			overviews[overviews.Count - 1].Initialize(mineShafts[a].Profiles, Position.MineShaft, mineShafts[a].Property.totalExtraction, mineShafts[a].Property.level);
 			totalExtraction += mineShafts[a].Property.totalExtraction;
 		}
@@ -565,23 +565,23 @@ public class _Manager : MonoBehaviour
 	/// </summary>
 	public void CheckActiveAll()
 	{
-		int key = 0;
+		int readyCount = 0;
 
 		if (elevator.Profiles != null && elevator.Profiles.cooldownRemaining == 0 && elevator.Profiles.maintainRemaining == 0)
-			key++;
+			readyCount++;
 
 		if (warehouse.Profiles != null && warehouse.Profiles.cooldownRemaining == 0 && warehouse.Profiles.maintainRemaining == 0)
-			key++;
+			readyCount++;
 
 		mineShafts = _Controller.instance.MineShafts;
 
 		for (int a = 0; a < mineShafts.Count; a++)
 		{
 			if (mineShafts[a].Profiles != null && mineShafts[a].Profiles.cooldownRemaining == 0 && mineShafts[a].Profiles.maintainRemaining == 0)
-				key++;
+				readyCount++;
 		}
 
-		activeButton.interactable = key > 0;
+		activeButton.interactable = readyCount > 0;
 	}
 
 	/// <summary>

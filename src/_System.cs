@@ -143,7 +143,7 @@ public class _System : MonoBehaviour
     //============================================================
     public int GetLastBoostAtLevel(int level, Position position)
     {
-        int nextBoostLevel = 0;
+        int lastBoostLevel = 0;
         //==================================================================
         switch (position)
         {
@@ -161,20 +161,20 @@ public class _System : MonoBehaviour
         }
         //===================================================================
         if (level < boostAtLevel[0])
-            return nextBoostLevel;
+            return lastBoostLevel;
         // At or past the last boost level no entry is larger, so the last one is the answer.
-        nextBoostLevel = boostAtLevel[boostAtLevel.Length - 1];
+        lastBoostLevel = boostAtLevel[boostAtLevel.Length - 1];
         //==================================================================
         for (int i = 0; i < boostAtLevel.Length; i++)
         {
             if (level < boostAtLevel[i])
             {
-                nextBoostLevel = boostAtLevel[i - 1];
+                lastBoostLevel = boostAtLevel[i - 1];
                 break;
             }
         }
         //==================================================================
-        return nextBoostLevel;
+        return lastBoostLevel;
     }
     //============================================================
     public _MineShaft.Properties GetMineShaftProperties(float distance, int floor, int level, float multiplier)
@@ -255,49 +255,49 @@ public class _System : MonoBehaviour
     //============================================================
     public Profile GetManagerProfile(Position position, double price)
     {
-        int multiRate = 0;
-        int rate = 0;
+        int totalRate = 0;
+        int roll = 0;
         //====================================================================
         cacheProfile = new Profile();
         cacheProfile.position = position;
         cacheProfile.price = price;
         //====================================================================
         for (int i = 0; i < configuration.experienceRate.Length; i++)
-            multiRate += configuration.experienceRate[i].rate;
+            totalRate += configuration.experienceRate[i].rate;
 
-        // Upper bound not included for ints, so rate is 0..total−1; the < test below gives each
+        // Upper bound not included for ints, so roll is 0..total−1; the < test below gives each
         // entry exactly its rate of those values.
-        rate = Random.Range(0, multiRate);
+        roll = Random.Range(0, totalRate);
 
         for (int i = 0; i < configuration.experienceRate.Length; i++)
         {
-            if (rate < configuration.experienceRate[i].rate)
+            if (roll < configuration.experienceRate[i].rate)
             {
                 cacheProfile.experience = configuration.experienceRate[i].experience;
                 break;
             }
             //========================
-            rate -= configuration.experienceRate[i].rate;
+            roll -= configuration.experienceRate[i].rate;
         }
         //================================================================
-        multiRate = 0;
+        totalRate = 0;
 
         for (int i = 0; i < configuration.skillRate.Length; i++)
-            multiRate += configuration.skillRate[i].rate;
+            totalRate += configuration.skillRate[i].rate;
         //================================================================
         do
         {
-            rate = Random.Range(0, multiRate);
+            roll = Random.Range(0, totalRate);
 
             for (int i = 0; i < configuration.skillRate.Length; i++)
             {
-                if (rate < configuration.skillRate[i].rate)
+                if (roll < configuration.skillRate[i].rate)
                 {
                     cacheProfile.skill = configuration.skillRate[i].skill;
                     break;
                 }
                 // ====================
-                rate -= configuration.skillRate[i].rate;
+                roll -= configuration.skillRate[i].rate;
             }
         }
         //================================================================
