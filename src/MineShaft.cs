@@ -473,8 +473,8 @@ public class MineShaft : MonoBehaviour
 			miner.GetComponentInChildren<MeshRenderer>().sortingOrder = i + 1;
 			weeds[i].SetActive(true);
 			// The weed sprite wraps by floor the same way the basement label does.
-			int index2 = properties.floor % Manager.instance.weedSprites.Count;
-			weeds[i].transform.GetComponentInChildren<SpriteRenderer>().sprite = Manager.instance.weedSprites[index2].sprite;
+			int weedIndex = properties.floor % Manager.instance.weedSprites.Count;
+			weeds[i].transform.GetComponentInChildren<SpriteRenderer>().sprite = Manager.instance.weedSprites[weedIndex].sprite;
 			IdleMiner();
 		}
 	}

@@ -138,11 +138,11 @@ public class _Controller : MonoBehaviour
         {
             double totalSpeedExtraction = 0d; 
 
-            for (int mineShaft = 0; mineShaft < mineShafts.Count; mineShaft++)
+            for (int i = 0; i < mineShafts.Count; i++)
             {
-                if (mineShafts[mineShaft].Profiles == null) continue;
+                if (mineShafts[i].Profiles == null) continue;
 
-                totalSpeedExtraction += mineShafts[mineShaft].Property.totalExtraction;
+                totalSpeedExtraction += mineShafts[i].Property.totalExtraction;
             }
 
             double performance = totalSpeedExtraction;
@@ -244,13 +244,13 @@ public class _Controller : MonoBehaviour
         double price = 0d;
         int maxLevel = 0;
 
-        for (int mineShaft = 0; mineShaft < mineShafts.Count; mineShaft++)
+        for (int i = 0; i < mineShafts.Count; i++)
         {
-            maxLevel = _System.instance.GetMaxUpgradeLevel(cash, mineShafts[mineShaft].Property.level, mineShafts[mineShaft].Boosts.upgradeCost, Position.MineShaft, mineShafts[mineShaft].Property.floor);
-            price = _System.instance.GetUpgradePrice(mineShafts[mineShaft].Property.level, 1, Position.MineShaft,mineShafts[mineShaft].Property.floor);
+            maxLevel = _System.instance.GetMaxUpgradeLevel(cash, mineShafts[i].Property.level, mineShafts[i].Boosts.upgradeCost, Position.MineShaft, mineShafts[i].Property.floor);
+            price = _System.instance.GetUpgradePrice(mineShafts[i].Property.level, 1, Position.MineShaft,mineShafts[i].Property.floor);
             // Upgrade cost boost is a percentage discount; e.g. price 200 with boost 25 gives 150.
-            price -= (price / 100d) * mineShafts[mineShaft].Boosts.upgradeCost;
-            mineShafts[mineShaft].CanUpgrade(price <= cash, maxLevel);
+            price -= (price / 100d) * mineShafts[i].Boosts.upgradeCost;
+            mineShafts[i].CanUpgrade(price <= cash, maxLevel);
         }
 
         if (mineShaftPropertyDisplay && targetMineShaft != null) MineShaftPropertiesDisplay(targetMineShaft);

@@ -172,17 +172,17 @@ public class _EventFence : MonoBehaviour
 
 	private void Display()
 	{
-		float x = 0f;
-		Vector2 zero = Vector2.zero;
+		float percent = 0f;
+		Vector2 size = Vector2.zero;
 		this.processTimeLabel.text = Utilities.ConvertTime(this.properties.remaining);
-		zero = this.processFillBar.size;
+		size = this.processFillBar.size;
 		// Fraction of the countdown left. For example, remaining 30 of duration 120 with width 4
 		// gives 0.25 * 4 = 1.
-		x = (float)this.properties.remaining / (float)this.properties.duration;
-		zero.x = x * this.fillBarWidth;
+		percent = (float)this.properties.remaining / this.properties.duration;
+		size.x = percent * this.fillBarWidth;
 		// The minimum is the bar height, so the fill never gets narrower than it is tall.
-		zero.x = Mathf.Clamp(zero.x, this.fillBarHeight, this.fillBarWidth);
-		this.processFillBar.size = zero;
+		size.x = Mathf.Clamp(size.x, this.fillBarHeight, this.fillBarWidth);
+		this.processFillBar.size = size;
 	}
 
 	private System.Collections.IEnumerator Process()

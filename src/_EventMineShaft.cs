@@ -459,15 +459,15 @@ public class _EventMineShaft : MonoBehaviour
         // The loop starts at the current count, so only the missing miners are made. Each one is
         // placed minerOffset further right of the gathering point. Example: offset 1.5, index 2,
         // so it is placed 3 units to the right.
-        for (int target = minerList.Count; target < miners; target++)
+        for (int i = minerList.Count; i < miners; i++)
         {
-            newPosition = gatheringPoint.position + (Vector3.right * target * minerOffset);
+            newPosition = gatheringPoint.position + (Vector3.right * i * minerOffset);
             miner = Instantiate(minerPrefab, newPosition, Quaternion.identity);
 
             minerList.Add(miner.GetComponent<_EventMiner>());
 
             miner.transform.parent = mineShaftGroup;
-            minerList[target].Initialize(this);
+            minerList[i].Initialize(this);
             // Each new miner starts out idle. Once all of them are idle, the appoint button is
             // turned on.
             IdleMiner();
@@ -518,11 +518,11 @@ public class _EventMineShaft : MonoBehaviour
         idleMiner = 0;
         appointButton.Interactable(false);
 
-        for (int target = 0; target < minerList.Count; target++)
+        for (int i = 0; i < minerList.Count; i++)
         {
-            if (minerList[target].IsIdle)
+            if (minerList[i].IsIdle)
             {
-                minerList[target].StartMining();
+                minerList[i].StartMining();
             }
         }
     }

@@ -427,15 +427,15 @@ public class _EventWarehouse : MonoBehaviour
 
         // Only the missing transporters are made, each transporterOffset further right of the
         // gathering point, where it rests.
-        for (int target = transporterList.Count; target < transporters; target++)
+        for (int i = transporterList.Count; i < transporters; i++)
         {
-            newPosition = gatheringPoint.position + (Vector3.right * target * transporterOffset);
+            newPosition = gatheringPoint.position + (Vector3.right * i * transporterOffset);
             transporter = Instantiate(transporterPrefab, newPosition, Quaternion.identity);
 
             transporterList.Add(transporter.GetComponent<_EventTransporter>());
 
             transporter.transform.parent = transporterGroup;
-            transporterList[target].Initialize(this, elevator);
+            transporterList[i].Initialize(this, elevator);
             // A new transporter starts idle; once all are idle, the appoint button is turned on.
             IdleTransporter();
         }
@@ -479,11 +479,11 @@ public class _EventWarehouse : MonoBehaviour
         idleTransporter = 0;
         appointButton.Interactable(false);
 
-        for (int target = 0; target < transporterList.Count; target++)
+        for (int i = 0; i < transporterList.Count; i++)
         {
-            if (transporterList[target].IsIdle)
+            if (transporterList[i].IsIdle)
             {
-                transporterList[target].StartTransport();
+                transporterList[i].StartTransport();
             }
         }
     }
