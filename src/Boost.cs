@@ -289,7 +289,7 @@ public class Boost : MonoBehaviour
         size.x = Mathf.Clamp(380 * fill, 25f, 380f);
         fillBarInner.sizeDelta = size;
 
-        fill = (float)adsBoostRemaining / (float)adsBoostMaxDuration;
+        fill = (float)adsBoostRemaining / adsBoostMaxDuration;
         size = fillBarOuter.sizeDelta;
         size.x = Mathf.Clamp(380 * fill, 25f, 380f);
         fillBarOuter.sizeDelta = size;

@@ -55,17 +55,17 @@ public class Click : MonoBehaviour
 
         // Reuses an effect that has deactivated itself; only when none is free is a new one
         // created and added to the pool.
-        GameObject obj = pool.Find(target => target.activeInHierarchy == false);
+        GameObject tapEffect = pool.Find(target => target.activeInHierarchy == false);
 
-        if(obj != null)
+        if(tapEffect != null)
         {
-            obj.transform.position = position;
-            obj.SetActive(true);
+            tapEffect.transform.position = position;
+            tapEffect.SetActive(true);
         }
         else
         {
-            obj = Instantiate(effect, position, Quaternion.identity);
-            pool.Add(obj);
+            tapEffect = Instantiate(effect, position, Quaternion.identity);
+            pool.Add(tapEffect);
         }
     }
 }

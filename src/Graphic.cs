@@ -106,13 +106,12 @@ public class Graphic : MonoBehaviour
     }
 
     public void CashDisplay(double cash) {
-        var worldMapCash = worldMap.cash;
         // The cash is formatted once and the same string is written to the main screen, shop and
         // world map.
         var gameCash = Utilities.ConvertCash(cash);
         mainScreen.cash.text = gameCash;
         shopPopup.cash.text = gameCash;
-        worldMapCash.text = gameCash;
+        worldMap.cash.text = gameCash;
     }
 
     public void IdleCashDisplay(double idleCash) {
@@ -408,44 +407,44 @@ public class Graphic : MonoBehaviour
                     elevatorPopup.levelSlideInner.sizeDelta = new Vector2(300f, elevatorPopup.levelSlideInner.sizeDelta.y);
                     elevatorPopup.levelSlideOuter.sizeDelta = new Vector2(300f, elevatorPopup.levelSlideOuter.sizeDelta.y);
                 } else {
-                    var tmpInner = elevatorPopup.levelSlideInner.sizeDelta;
+                    var innerSlide = elevatorPopup.levelSlideInner.sizeDelta;
                     // Values past the next boost level give ratios above 1, which the clamp caps
                     // at 300.
-                    tmpInner.x = ((float)(current + step - last) / (float)(next - last)) * 300f;
-                    tmpInner.x = Mathf.Clamp(tmpInner.x, 36f, 300f);
-                    elevatorPopup.levelSlideInner.sizeDelta = tmpInner;
-                    var tmpOuter = elevatorPopup.levelSlideOuter.sizeDelta;
-                    tmpOuter.x = ((float)(current - last) / (float)(next - last)) * 300f;
-                    tmpOuter.x = Mathf.Clamp(tmpOuter.x, 36f, 300f);
-                    elevatorPopup.levelSlideOuter.sizeDelta = tmpOuter;
+                    innerSlide.x = ((float)(current + step - last) / (next - last)) * 300f;
+                    innerSlide.x = Mathf.Clamp(innerSlide.x, 36f, 300f);
+                    elevatorPopup.levelSlideInner.sizeDelta = innerSlide;
+                    var outerSlide = elevatorPopup.levelSlideOuter.sizeDelta;
+                    outerSlide.x = ((float)(current - last) / (next - last)) * 300f;
+                    outerSlide.x = Mathf.Clamp(outerSlide.x, 36f, 300f);
+                    elevatorPopup.levelSlideOuter.sizeDelta = outerSlide;
                 } break;
             case Position.MineShaft:
                 if (next == int.MaxValue) {
                     mineShaftPopup.levelSlideInner.sizeDelta = new Vector2(300f, mineShaftPopup.levelSlideInner.sizeDelta.y);
                     mineShaftPopup.levelSlideOuter.sizeDelta = new Vector2(300f, mineShaftPopup.levelSlideOuter.sizeDelta.y);
                 } else {
-                    var tmpInner = mineShaftPopup.levelSlideInner.sizeDelta;
-                    tmpInner.x = ((float)(current + step - last) / (float)(next - last)) * 300f;
-                    tmpInner.x = Mathf.Clamp(tmpInner.x, 36f, 300f);
-                    mineShaftPopup.levelSlideInner.sizeDelta = tmpInner;
-                    var tmpOuter = mineShaftPopup.levelSlideOuter.sizeDelta;
-                    tmpOuter.x = ((float)(current - last) / (float)(next - last)) * 300f;
-                    tmpOuter.x = Mathf.Clamp(tmpOuter.x, 36f, 300f);
-                    mineShaftPopup.levelSlideOuter.sizeDelta = tmpOuter;
+                    var innerSlide = mineShaftPopup.levelSlideInner.sizeDelta;
+                    innerSlide.x = ((float)(current + step - last) / (next - last)) * 300f;
+                    innerSlide.x = Mathf.Clamp(innerSlide.x, 36f, 300f);
+                    mineShaftPopup.levelSlideInner.sizeDelta = innerSlide;
+                    var outerSlide = mineShaftPopup.levelSlideOuter.sizeDelta;
+                    outerSlide.x = ((float)(current - last) / (next - last)) * 300f;
+                    outerSlide.x = Mathf.Clamp(outerSlide.x, 36f, 300f);
+                    mineShaftPopup.levelSlideOuter.sizeDelta = outerSlide;
                 } break;
             case Position.Warehouse:
                 if (next == int.MaxValue) {
                     warehousePopup.levelSlideInner.sizeDelta = new Vector2(300f, warehousePopup.levelSlideInner.sizeDelta.y);
                     warehousePopup.levelSlideOuter.sizeDelta = new Vector2(300f, warehousePopup.levelSlideOuter.sizeDelta.y);
                 } else {
-                    var tmpInner = warehousePopup.levelSlideInner.sizeDelta;
-                    tmpInner.x = ((float)(current + step - last) / (float)(next - last)) * 300f;
-                    tmpInner.x = Mathf.Clamp(tmpInner.x, 36f, 300f);
-                    warehousePopup.levelSlideInner.sizeDelta = tmpInner;
-                    var tmpOuter = warehousePopup.levelSlideOuter.sizeDelta;
-                    tmpOuter.x = ((float)(current - last) / (float)(next - last)) * 300f;
-                    tmpOuter.x = Mathf.Clamp(tmpOuter.x, 36f, 300f);
-                    warehousePopup.levelSlideOuter.sizeDelta = tmpOuter;
+                    var innerSlide = warehousePopup.levelSlideInner.sizeDelta;
+                    innerSlide.x = ((float)(current + step - last) / (next - last)) * 300f;
+                    innerSlide.x = Mathf.Clamp(innerSlide.x, 36f, 300f);
+                    warehousePopup.levelSlideInner.sizeDelta = innerSlide;
+                    var outerSlide = warehousePopup.levelSlideOuter.sizeDelta;
+                    outerSlide.x = ((float)(current - last) / (next - last)) * 300f;
+                    outerSlide.x = Mathf.Clamp(outerSlide.x, 36f, 300f);
+                    warehousePopup.levelSlideOuter.sizeDelta = outerSlide;
                 } break;
         }
     }
@@ -546,48 +545,48 @@ public class Graphic : MonoBehaviour
         // after scaling, so they match the scaled figures. Walking speed and transporter count are
         // shown unscaled.
         var effective = Collectible.instance.GetSkinEffective(Collectible.SkinTYPE.Transporter);
-        warehousePopup.loadingSpeed.text = Utilities.ConvertCash((double)(current.loadingSpeed * effective)) + "/s";
-        warehousePopup.bonusLoadingSpeed.text = "+" + Utilities.ConvertCash((double)(upgrade.loadingSpeed * effective - current.loadingSpeed * effective));
-        warehousePopup.loadPerTransporter.text = Utilities.ConvertCash((double)(current.loadPerTransporter * effective));
-        warehousePopup.bonusloadPerTransporter.text = "+" + Utilities.ConvertCash((double)(upgrade.loadPerTransporter * effective - current.loadPerTransporter * effective));
+        warehousePopup.loadingSpeed.text = Utilities.ConvertCash(current.loadingSpeed * effective) + "/s";
+        warehousePopup.bonusLoadingSpeed.text = "+" + Utilities.ConvertCash(upgrade.loadingSpeed * effective - current.loadingSpeed * effective);
+        warehousePopup.loadPerTransporter.text = Utilities.ConvertCash(current.loadPerTransporter * effective);
+        warehousePopup.bonusloadPerTransporter.text = "+" + Utilities.ConvertCash(upgrade.loadPerTransporter * effective - current.loadPerTransporter * effective);
         warehousePopup.walkingSpeed.text = current.walkingSpeed.ToString();
         warehousePopup.bonusWalkingSpeed.text = "+" + (upgrade.walkingSpeed - current.walkingSpeed).ToString();
         warehousePopup.transporter.text = current.transporter.ToString();
         warehousePopup.bonusTransporter.text = "+" + (upgrade.transporter - current.transporter).ToString();
-        warehousePopup.totalTransportation.text = Utilities.ConvertCash((double)(current.totalTransportation * effective)) + "/s";
-        warehousePopup.bonusTotalTransportation.text = "+" + Utilities.ConvertCash((double)(upgrade.totalTransportation * effective - current.totalTransportation * effective));
+        warehousePopup.totalTransportation.text = Utilities.ConvertCash(current.totalTransportation * effective) + "/s";
+        warehousePopup.bonusTotalTransportation.text = "+" + Utilities.ConvertCash(upgrade.totalTransportation * effective - current.totalTransportation * effective);
     }
 
     public void ElevatorPropertyDisplay(Elevator.Properties current, Elevator.Properties upgrade) {
         // The assistant skin multiplier scales load, loading speed and total, but not movement
         // speed.
         var effective = Collectible.instance.GetSkinEffective(Collectible.SkinTYPE.Assistant);
-        elevatorPopup.load.text = Utilities.ConvertCash((double)(current.load * effective));
-        elevatorPopup.bonusLoad.text = "+" + Utilities.ConvertCash((double)(upgrade.load * effective - current.load * effective));
+        elevatorPopup.load.text = Utilities.ConvertCash(current.load * effective);
+        elevatorPopup.bonusLoad.text = "+" + Utilities.ConvertCash(upgrade.load * effective - current.load * effective);
         elevatorPopup.movementSpeed.text = current.movementSpeed.ToString();
         // The movement speed gain is rounded to two decimals so float differences do not show long
         // fractions. The current value itself is shown unrounded.
-        elevatorPopup.bonusMovementSpeed.text = "+" + Math.Round((double)(upgrade.movementSpeed - current.movementSpeed), 2).ToString();
-        elevatorPopup.loadingSpeed.text = Utilities.ConvertCash((double)(current.loadingSpeed * effective)) + "/s";
-        elevatorPopup.bonusLoadingSpeed.text = "+" + Utilities.ConvertCash((double)(upgrade.loadingSpeed * effective - current.loadingSpeed * effective));
-        elevatorPopup.totalTransportation.text = Utilities.ConvertCash((double)(current.totalTransportation * effective)) + "/s";
-        elevatorPopup.bonusTotalTransportation.text = "+" + Utilities.ConvertCash((double)(upgrade.totalTransportation * effective - current.totalTransportation * effective));
+        elevatorPopup.bonusMovementSpeed.text = "+" + Math.Round(upgrade.movementSpeed - current.movementSpeed, 2).ToString();
+        elevatorPopup.loadingSpeed.text = Utilities.ConvertCash(current.loadingSpeed * effective) + "/s";
+        elevatorPopup.bonusLoadingSpeed.text = "+" + Utilities.ConvertCash(upgrade.loadingSpeed * effective - current.loadingSpeed * effective);
+        elevatorPopup.totalTransportation.text = Utilities.ConvertCash(current.totalTransportation * effective) + "/s";
+        elevatorPopup.bonusTotalTransportation.text = "+" + Utilities.ConvertCash(upgrade.totalTransportation * effective - current.totalTransportation * effective);
     }
 
     public void MineShaftPropertyDisplay(MineShaft.Properties current, MineShaft.Properties upgrade) {
         // The miner skin multiplier scales extraction, mining speed and capacity. Miner count and
         // walking speed stay raw.
         var effective = Collectible.instance.GetSkinEffective(Collectible.SkinTYPE.Miner);
-        mineShaftPopup.totalExtraction.text = Utilities.ConvertCash((double)(current.totalExtraction * effective)) + "/s";
-        mineShaftPopup.bonusTotalExtraction.text = "+" + Utilities.ConvertCash((double)(upgrade.totalExtraction * effective - current.totalExtraction * effective));
+        mineShaftPopup.totalExtraction.text = Utilities.ConvertCash(current.totalExtraction * effective) + "/s";
+        mineShaftPopup.bonusTotalExtraction.text = "+" + Utilities.ConvertCash(upgrade.totalExtraction * effective - current.totalExtraction * effective);
         mineShaftPopup.miners.text = current.miners.ToString();
         mineShaftPopup.bonusMiners.text = "+" + (upgrade.miners - current.miners).ToString();
         mineShaftPopup.walkingSpeed.text = current.walkingSpeed.ToString();
         mineShaftPopup.bonusWalkingSpeed.text = "+" + (upgrade.walkingSpeed - current.walkingSpeed).ToString();
-        mineShaftPopup.miningSpeed.text = Utilities.ConvertCash((double)(current.miningSpeed * effective)) + "/s";
-        mineShaftPopup.bonusMiningSpeed.text = "+" + Utilities.ConvertCash((double)(upgrade.miningSpeed * effective - current.miningSpeed * effective));
-        mineShaftPopup.workerCapacity.text = Utilities.ConvertCash((double)(current.workerCapacity * effective));
-        mineShaftPopup.bonusWorkerCapacity.text = "+" + Utilities.ConvertCash((double)(upgrade.workerCapacity * effective - current.workerCapacity * effective));
+        mineShaftPopup.miningSpeed.text = Utilities.ConvertCash(current.miningSpeed * effective) + "/s";
+        mineShaftPopup.bonusMiningSpeed.text = "+" + Utilities.ConvertCash(upgrade.miningSpeed * effective - current.miningSpeed * effective);
+        mineShaftPopup.workerCapacity.text = Utilities.ConvertCash(current.workerCapacity * effective);
+        mineShaftPopup.bonusWorkerCapacity.text = "+" + Utilities.ConvertCash(upgrade.workerCapacity * effective - current.workerCapacity * effective);
     }
     #endregion
     #region Exit

@@ -109,15 +109,15 @@ public class _EventBoost : MonoBehaviour
 		boostEffectiveBonus.text = "x" + adsBoostEffective.ToString() + " income";
 		// The inner bar previews the fill after one more video, as a fraction of the max duration.
 		// The clamp keeps it at least one bonus long.
-		float adsBoostRemainingToFillAmount = adsBoostRemaining + adsBoostBonusTime;
-		adsBoostRemainingToFillAmount = Mathf.Clamp(adsBoostRemainingToFillAmount, adsBoostBonusTime, adsBoostMaxDuration) / adsBoostMaxDuration;
+		float innerFill = adsBoostRemaining + adsBoostBonusTime;
+		innerFill = Mathf.Clamp(innerFill, adsBoostBonusTime, adsBoostMaxDuration) / adsBoostMaxDuration;
 		Vector2 inner = fillBarInner.sizeDelta;
 		// 380 is the bar's full width; 25 keeps a visible stub even when the value is zero.
-		inner.x = Mathf.Clamp(380.0f * adsBoostRemainingToFillAmount, 25.0f, 380.0f); // the popup's bar
+		inner.x = Mathf.Clamp(380.0f * innerFill, 25.0f, 380.0f); // the popup's bar
 		fillBarInner.sizeDelta = inner;
-		float adsBoostRemainingToFillAmount2 = (float)adsBoostRemaining / (float)adsBoostMaxDuration;
+		float outerFill = (float)adsBoostRemaining / adsBoostMaxDuration;
 		Vector2 outer = fillBarOuter.sizeDelta;
-		outer.x = Mathf.Clamp(380.0f * adsBoostRemainingToFillAmount2, 25.0f, 380.0f); // the main screen's bar
+		outer.x = Mathf.Clamp(380.0f * outerFill, 25.0f, 380.0f); // the main screen's bar
 		fillBarOuter.sizeDelta = outer;
 	}
 	private void AdsBoostRemainingDisplay()

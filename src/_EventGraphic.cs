@@ -498,20 +498,20 @@ public class _EventGraphic : MonoBehaviour
 				this.elevatorPopup.levelSlideOuter.sizeDelta = new Vector2(300f, this.elevatorPopup.levelSlideOuter.sizeDelta.y);
 				break;
 			}
-			Vector2 sizeDelta = this.elevatorPopup.levelSlideInner.sizeDelta;
+			Vector2 elevatorInner = this.elevatorPopup.levelSlideInner.sizeDelta;
 			// The inner bar shows progress after the selected upgrade step, and the outer bar
 			// shows current progress. Both are measured between the last and next boost level. For
 			// example, last 10, next 25, current 13, step 10: inner (13+10-10)/15*300 = 260; outer
 			// 3/15*300 = 60.
-			sizeDelta.x = (float)(current + step - last) / (float)(next - last) * 300f;
+			elevatorInner.x = (float)(current + step - last) / (next - last) * 300f;
 			// The 36 minimum keeps a visible stub even at zero progress. The 300 maximum caps a
 			// step that overshoots the next boost.
-			sizeDelta.x = Mathf.Clamp(sizeDelta.x, 36f, 300f);
-			this.elevatorPopup.levelSlideInner.sizeDelta = sizeDelta;
-			Vector2 sizeDelta3 = this.elevatorPopup.levelSlideOuter.sizeDelta;
-			sizeDelta3.x = (float)(current - last) / (float)(next - last) * 300f;
-			sizeDelta3.x = Mathf.Clamp(sizeDelta3.x, 36f, 300f);
-			this.elevatorPopup.levelSlideOuter.sizeDelta = sizeDelta3;
+			elevatorInner.x = Mathf.Clamp(elevatorInner.x, 36f, 300f);
+			this.elevatorPopup.levelSlideInner.sizeDelta = elevatorInner;
+			Vector2 elevatorOuter = this.elevatorPopup.levelSlideOuter.sizeDelta;
+			elevatorOuter.x = (float)(current - last) / (next - last) * 300f;
+			elevatorOuter.x = Mathf.Clamp(elevatorOuter.x, 36f, 300f);
+			this.elevatorPopup.levelSlideOuter.sizeDelta = elevatorOuter;
 			break;
 		case Position.MineShaft:
 			if (next == int.MaxValue)
@@ -520,14 +520,14 @@ public class _EventGraphic : MonoBehaviour
 				this.mineShaftPopup.levelSlideOuter.sizeDelta = new Vector2(300f, this.mineShaftPopup.levelSlideOuter.sizeDelta.y);
 				break;
 			}
-			Vector2 sizeDelta4 = this.mineShaftPopup.levelSlideInner.sizeDelta;
-			sizeDelta4.x = (float)(current + step - last) / (float)(next - last) * 300f;
-			sizeDelta4.x = Mathf.Clamp(sizeDelta4.x, 36f, 300f);
-			this.mineShaftPopup.levelSlideInner.sizeDelta = sizeDelta4;
-			Vector2 sizeDelta2 = this.mineShaftPopup.levelSlideOuter.sizeDelta;
-			sizeDelta2.x = (float)(current - last) / (float)(next - last) * 300f;
-			sizeDelta2.x = Mathf.Clamp(sizeDelta2.x, 36f, 300f);
-			this.mineShaftPopup.levelSlideOuter.sizeDelta = sizeDelta2;
+			Vector2 mineShaftInner = this.mineShaftPopup.levelSlideInner.sizeDelta;
+			mineShaftInner.x = (float)(current + step - last) / (next - last) * 300f;
+			mineShaftInner.x = Mathf.Clamp(mineShaftInner.x, 36f, 300f);
+			this.mineShaftPopup.levelSlideInner.sizeDelta = mineShaftInner;
+			Vector2 mineShaftOuter = this.mineShaftPopup.levelSlideOuter.sizeDelta;
+			mineShaftOuter.x = (float)(current - last) / (next - last) * 300f;
+			mineShaftOuter.x = Mathf.Clamp(mineShaftOuter.x, 36f, 300f);
+			this.mineShaftPopup.levelSlideOuter.sizeDelta = mineShaftOuter;
 			break;
 		case Position.Warehouse:
 			if (next == int.MaxValue)
@@ -536,14 +536,14 @@ public class _EventGraphic : MonoBehaviour
 				this.warehousePopup.levelSlideOuter.sizeDelta = new Vector2(300f, this.warehousePopup.levelSlideOuter.sizeDelta.y);
 				break;
 			}
-			Vector2 sizeDelta5 = this.warehousePopup.levelSlideInner.sizeDelta;
-			sizeDelta5.x = (float)(current + step - last) / (float)(next - last) * 300f;
-			sizeDelta5.x = Mathf.Clamp(sizeDelta5.x, 36f, 300f);
-			this.warehousePopup.levelSlideInner.sizeDelta = sizeDelta5;
-			Vector2 sizeDelta6 = this.warehousePopup.levelSlideOuter.sizeDelta;
-			sizeDelta6.x = (float)(current - last) / (float)(next - last) * 300f;
-			sizeDelta6.x = Mathf.Clamp(sizeDelta6.x, 36f, 300f);
-			this.warehousePopup.levelSlideOuter.sizeDelta = sizeDelta6;
+			Vector2 warehouseInner = this.warehousePopup.levelSlideInner.sizeDelta;
+			warehouseInner.x = (float)(current + step - last) / (next - last) * 300f;
+			warehouseInner.x = Mathf.Clamp(warehouseInner.x, 36f, 300f);
+			this.warehousePopup.levelSlideInner.sizeDelta = warehouseInner;
+			Vector2 warehouseOuter = this.warehousePopup.levelSlideOuter.sizeDelta;
+			warehouseOuter.x = (float)(current - last) / (next - last) * 300f;
+			warehouseOuter.x = Mathf.Clamp(warehouseOuter.x, 36f, 300f);
+			this.warehousePopup.levelSlideOuter.sizeDelta = warehouseOuter;
 			break;
 		}
 	}
@@ -686,7 +686,7 @@ public class _EventGraphic : MonoBehaviour
 		this.elevatorPopup.movementSpeed.text = current.movementSpeed.ToString();
 		// The speed difference is rounded to two decimals so that float subtraction noise does not
 		// show up in the label.
-		this.elevatorPopup.bonusMovementSpeed.text = "+" + System.Math.Round((double)(upgrade.movementSpeed - current.movementSpeed), 2);
+		this.elevatorPopup.bonusMovementSpeed.text = "+" + System.Math.Round(upgrade.movementSpeed - current.movementSpeed, 2);
 		this.elevatorPopup.loadingSpeed.text = Utilities.ConvertCash(current.loadingSpeed) + "/s";
 		this.elevatorPopup.bonusLoadingSpeed.text = "+" + Utilities.ConvertCash(upgrade.loadingSpeed - current.loadingSpeed);
 		this.elevatorPopup.totalTransportation.text = Utilities.ConvertCash(current.totalTransportation) + "/s";

@@ -516,7 +516,7 @@ public class _Graphic : MonoBehaviour
                         // + step - last) over the span (next - last), times the 300-unit full
                         // width. Example: last 25, next 50, current 30, step 10 gives (15 / 25) *
                         // 300 = 180.
-                        innerSlide.x = ((float)(current + step - last) / (float)(next - last)) * 300;
+                        innerSlide.x = ((float)(current + step - last) / (next - last)) * 300;
                         // The 36 floor keeps a sliver visible at zero progress, and the 300 cap
                         // stops the preview running past the track when a step jumps beyond the
                         // next boost level.
@@ -526,7 +526,7 @@ public class _Graphic : MonoBehaviour
                         var outerSlide = elevatorPopup.levelSlideOuter.sizeDelta;
                         // Outer bar shows progress already reached, without the step. With last
                         // 25, next 50 and current 30 this gives (5 / 25) * 300 = 60.
-                        outerSlide.x = ((float)(current - last) / (float)(next - last)) * 300;
+                        outerSlide.x = ((float)(current - last) / (next - last)) * 300;
                         outerSlide.x = Mathf.Clamp(outerSlide.x, 36, 300);
                         elevatorPopup.levelSlideOuter.sizeDelta = outerSlide;
                     }
@@ -549,14 +549,14 @@ public class _Graphic : MonoBehaviour
                         // Same preview formula as the elevator: (current + step - last) / (next -
                         // last) * 300, clamped to 36..300 so it stays visible and never passes the
                         // track.
-                        innerSlide.x = ((float)(current + step - last) / (float)(next - last)) * 300;
+                        innerSlide.x = ((float)(current + step - last) / (next - last)) * 300;
                         innerSlide.x = Mathf.Clamp(innerSlide.x, 36, 300);
                         mineShaftPopup.levelSlideInner.sizeDelta = innerSlide;
 
                         var outerSlide = mineShaftPopup.levelSlideOuter.sizeDelta;
                         // Progress already reached, without the step, on the same 300-unit scale
                         // and clamp.
-                        outerSlide.x = ((float)(current - last) / (float)(next - last)) * 300;
+                        outerSlide.x = ((float)(current - last) / (next - last)) * 300;
                         outerSlide.x = Mathf.Clamp(outerSlide.x, 36, 300);
                         mineShaftPopup.levelSlideOuter.sizeDelta = outerSlide;
                     }
@@ -578,13 +578,13 @@ public class _Graphic : MonoBehaviour
                         var innerSlide = warehousePopup.levelSlideInner.sizeDelta;
                         // Same preview formula: (current + step - last) / (next - last) * 300,
                         // clamped to 36..300.
-                        innerSlide.x = ((float)(current + step - last) / (float)(next - last)) * 300;
+                        innerSlide.x = ((float)(current + step - last) / (next - last)) * 300;
                         innerSlide.x = Mathf.Clamp(innerSlide.x, 36, 300);
                         warehousePopup.levelSlideInner.sizeDelta = innerSlide;
 
                         var outerSlide = warehousePopup.levelSlideOuter.sizeDelta;
                         // Progress already reached, without the step, on the same scale and clamp.
-                        outerSlide.x = ((float)(current - last) / (float)(next - last)) * 300;
+                        outerSlide.x = ((float)(current - last) / (next - last)) * 300;
                         outerSlide.x = Mathf.Clamp(outerSlide.x, 36, 300);
                         warehousePopup.levelSlideOuter.sizeDelta = outerSlide;
                     }
@@ -681,26 +681,26 @@ public class _Graphic : MonoBehaviour
     /// </summary>
     public void UpgradeStepDisplay(int step, Position position)
     {
-        var instance = 0;
+        var index = 0;
 
         switch (step)
         {
             case 1:
                 {
-                    instance = 0;
+                    index = 0;
 
                     break;
                 }
 
             case 10:
                 {
-                    instance = 1;
+                    index = 1;
 
                     break;
                 }
             case 50:
                 {
-                    instance = 2;
+                    index = 2;
 
                     break;
                 }
@@ -709,7 +709,7 @@ public class _Graphic : MonoBehaviour
             // variable step shares that slot.
             default:
                 {
-                    instance = 3;
+                    index = 3;
 
                     break;
                 }
@@ -721,7 +721,7 @@ public class _Graphic : MonoBehaviour
                 {
                     // Reparenting, then zeroing localPosition, centres the handle on the new step
                     // button.
-                    elevatorPopup.upgradeHandle.SetParent(elevatorPopup.upgradeSteps.GetChild(instance));
+                    elevatorPopup.upgradeHandle.SetParent(elevatorPopup.upgradeSteps.GetChild(index));
                     elevatorPopup.upgradeHandle.localPosition = Vector3.zero;
                     // Putting the handle first among its siblings draws it behind the button's own
                     // graphics.
@@ -732,7 +732,7 @@ public class _Graphic : MonoBehaviour
 
             case Position.MineShaft:
                 {
-                    mineShaftPopup.upgradeHandle.SetParent(mineShaftPopup.upgradeSteps.GetChild(instance));
+                    mineShaftPopup.upgradeHandle.SetParent(mineShaftPopup.upgradeSteps.GetChild(index));
                     mineShaftPopup.upgradeHandle.localPosition = Vector3.zero;
                     mineShaftPopup.upgradeHandle.SetAsFirstSibling();
 
@@ -741,7 +741,7 @@ public class _Graphic : MonoBehaviour
 
             case Position.Warehouse:
                 {
-                    warehousePopup.upgradeHandle.SetParent(warehousePopup.upgradeSteps.GetChild(instance));
+                    warehousePopup.upgradeHandle.SetParent(warehousePopup.upgradeSteps.GetChild(index));
                     warehousePopup.upgradeHandle.localPosition = Vector3.zero;
                     warehousePopup.upgradeHandle.SetAsFirstSibling();
 
