@@ -257,18 +257,18 @@ public class PigletGift : MonoBehaviour
         float bgWidth = screen.rect.width;
         float bgHeight = screen.rect.height;
         // Picks a point anywhere inside the screen rect, taking the anchored origin as its centre.
-        float width = UnityEngine.Random.Range(-(bgWidth / 2), (bgWidth / 2));
-        float height = UnityEngine.Random.Range(-(bgHeight / 2), (bgHeight / 2));
-        return new Vector2(width, height);
+        float x = UnityEngine.Random.Range(-(bgWidth / 2), (bgWidth / 2));
+        float y = UnityEngine.Random.Range(-(bgHeight / 2), (bgHeight / 2));
+        return new Vector2(x, y);
     }
 
     private void Flip()
     {
         facingRight = !facingRight;
-        Vector3 pigeon = pigletModel.localScale;
+        Vector3 scale = pigletModel.localScale;
         // Mirrors the model child, not the piglet root, so movement positions stay unaffected.
-        pigeon.x *= -1;
-        pigletModel.localScale = pigeon;
+        scale.x *= -1;
+        pigletModel.localScale = scale;
     }
     #endregion
     #region Button

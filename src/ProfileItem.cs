@@ -63,7 +63,7 @@ public class ProfileItem : MonoBehaviour
 
         sellButton.SetActive(!profile.assign);
         assignButton.SetActive(!profile.assign);
-        resetButton.SetActive((int)profile.experience != 0 && !profile.assign);
+        resetButton.SetActive(profile.experience != Experience.Junior && !profile.assign);
         unassignButton.SetActive(profile.assign);
         avatarEffect.SetActive(false);
         switch (profile.experience)

@@ -14,7 +14,7 @@ public class SkillBuilder : MonoBehaviour {
     public static SkillBuilder instance = null;
     private Animation[] animations;
 
-    private string temp = string.Empty;
+    private string labelPrefix = string.Empty;
 
     /// <summary>
     /// These three clip names must match clips on the Animation components, or GetClip and Play
@@ -31,7 +31,7 @@ public class SkillBuilder : MonoBehaviour {
     private string mineShaftTotalExtraction = "Mine Shaft Total Extraction x";
     private string elevatorTotalTransportation = "Elevator Total Transportation x";
     private string warehouseTotalTransportation = "Warehouse Total Transportation x";
-    private string maximiumBoostImcomeDuration = "Maximium Boost Income Duration + ";
+    private string maximumBoostIncomeDuration = "Maximium Boost Income Duration + ";
     private string notification = "Prestige more in any mine to unlock.";
 
     private Properties properties;
@@ -119,22 +119,22 @@ public class SkillBuilder : MonoBehaviour {
 
         for(int i = 0; i < skillTree.Length; i++) {
             switch(skillTree[i].skillTYPE) {
-                case SkillTYPE.MinerSkin: temp = mineShaftTotalExtraction; break;
-                case SkillTYPE.AdsBoostTime: temp = boostIncomeDuration; break;
-                case SkillTYPE.AdsBoostBonus: temp = boostIncomeBonus; break;
-                case SkillTYPE.ProductionAllMine: temp = productionAllMine; break;
-                case SkillTYPE.AssistantSkin: temp = elevatorTotalTransportation; break;
-                case SkillTYPE.ManagerBoostTime: temp = managerBoostDuration; break;
-                case SkillTYPE.TransporterSkin: temp = warehouseTotalTransportation; break;
-                case SkillTYPE.MaximumAdsBoostTime: temp = maximiumBoostImcomeDuration; break;
+                case SkillTYPE.MinerSkin: labelPrefix = mineShaftTotalExtraction; break;
+                case SkillTYPE.AdsBoostTime: labelPrefix = boostIncomeDuration; break;
+                case SkillTYPE.AdsBoostBonus: labelPrefix = boostIncomeBonus; break;
+                case SkillTYPE.ProductionAllMine: labelPrefix = productionAllMine; break;
+                case SkillTYPE.AssistantSkin: labelPrefix = elevatorTotalTransportation; break;
+                case SkillTYPE.ManagerBoostTime: labelPrefix = managerBoostDuration; break;
+                case SkillTYPE.TransporterSkin: labelPrefix = warehouseTotalTransportation; break;
+                case SkillTYPE.MaximumAdsBoostTime: labelPrefix = maximumBoostIncomeDuration; break;
             }
 
             // Skin floors show a multiplier with no percent sign, e.g. "x2". The other types get a
             // percent, e.g. "+10%".
             if(skillTree[i].skillTYPE == SkillTYPE.MinerSkin || skillTree[i].skillTYPE == SkillTYPE.AssistantSkin || skillTree[i].skillTYPE == SkillTYPE.TransporterSkin) {
-                floors[i].transform.GetChild(0).GetComponent<Text>().text = (temp + skillTree[i].effective.ToString());
+                floors[i].transform.GetChild(0).GetComponent<Text>().text = (labelPrefix + skillTree[i].effective.ToString());
             } else {
-                floors[i].transform.GetChild(0).GetComponent<Text>().text = (temp + skillTree[i].effective.ToString() + "%");
+                floors[i].transform.GetChild(0).GetComponent<Text>().text = (labelPrefix + skillTree[i].effective.ToString() + "%");
             }
 
             // Floors below lastSkill are drawn full and have their child 1 overlay hidden; the
