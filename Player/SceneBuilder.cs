@@ -46,7 +46,6 @@ public static class SceneBuilder
 
     private static Dictionary<string, GameObject> prefabs;
     private static List<Component> sceneComponents;
-    private static List<GameObject> sceneRoots;
     /// <summary>Components named in a spec (not made for a field's placeholder): what fields of their type point at.</summary>
     private static HashSet<Component> declared;
     /// <summary>The component whose fields are being wired: what a placeholder's "$click" calls.</summary>
@@ -63,7 +62,6 @@ public static class SceneBuilder
         JsonObject root = JsonNode.Parse(File.ReadAllText(file)).AsObject();
         prefabs = new Dictionary<string, GameObject>();
         sceneComponents = new List<Component>();
-        sceneRoots = new List<GameObject>();
         declared = new HashSet<Component>();
         clicks = new List<(GameObject, string, Component)>();
         dialogs.RemoveAll(d => d == null);
@@ -83,7 +81,7 @@ public static class SceneBuilder
 
         if (root["objects"] is JsonObject objectSpecs)
             foreach (KeyValuePair<string, JsonNode> pair in objectSpecs)
-                sceneRoots.Add(CreateObject(pair.Key, pair.Value, null, null, pending));
+                CreateObject(pair.Key, pair.Value, null, null, pending);
 
         sceneComponents.AddRange(pending.Skip(prefabCount).Select(p => p.component));
 
@@ -142,14 +140,14 @@ public static class SceneBuilder
                 {
                     if (pair.Key == "$children")
                     {
-                        JsonArray list = pair.Value.AsArray();
-                        for (int i = 0; i < list.Count; i++)
-                            CreateObject(name + "[" + i + "]", list[i], go.transform, prefab, pending);
+                        JsonArray childSpecs = pair.Value.AsArray();
+                        for (int i = 0; i < childSpecs.Count; i++)
+                            CreateObject(name + "[" + i + "]", childSpecs[i], go.transform, prefab, pending);
                     }
                     else if (pair.Key == "$position")
                     {
-                        JsonArray p = pair.Value.AsArray();
-                        go.transform.localPosition = new Vector3((float)p[0], (float)p[1], p.Count > 2 ? (float)p[2] : 0);
+                        JsonArray coordinates = pair.Value.AsArray();
+                        go.transform.localPosition = new Vector3((float)coordinates[0], (float)coordinates[1], coordinates.Count > 2 ? (float)coordinates[2] : 0);
                     }
                     else if (pair.Key == "$active")
                     {
@@ -256,8 +254,8 @@ public static class SceneBuilder
     /// </summary>
     private static void Wire(object target, Type type, JsonObject json, GameObject owner, string path, GameObject prefab, bool inactive)
     {
-        if (json != null && json.TryGetPropertyValue("$inactive", out JsonNode flag))
-            inactive = (bool)flag;
+        if (json != null && json.TryGetPropertyValue("$inactive", out JsonNode inactiveNode))
+            inactive = (bool)inactiveNode;
 
         // A struct's "$parent" builds its placeholders under that object, e.g. a popup's labels
         // inside the popup.

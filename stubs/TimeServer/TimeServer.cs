@@ -58,8 +58,8 @@ public sealed class TimeServer : IDisposable
                 return;
             }
 
-            bool time = context.Request.Url.AbsolutePath == "/index.php" && context.Request.QueryString["index"] == "get_time";
-            byte[] body = Encoding.UTF8.GetBytes(time ? DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() : "OK");
+            bool isTimeRequest = context.Request.Url.AbsolutePath == "/index.php" && context.Request.QueryString["index"] == "get_time";
+            byte[] body = Encoding.UTF8.GetBytes(isTimeRequest ? DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() : "OK");
             context.Response.StatusCode = 200;
             context.Response.ContentLength64 = body.Length;
             context.Response.OutputStream.Write(body, 0, body.Length);

@@ -18,7 +18,7 @@ namespace UnityEngine
         private static readonly List<(MonoBehaviour target, MethodInfo method, double time)> invokes = new List<(MonoBehaviour, MethodInfo, double)>();
         private static readonly List<Object> pendingDestroy = new List<Object>();
         private static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
-        private static int silent, nextOrder;
+        private static int silent;
         private static string pendingScene;
 
         /// <summary>Fixed length of one frame in game seconds.</summary>
@@ -73,7 +73,6 @@ namespace UnityEngine
         {
             if (component is MonoBehaviour mb)
             {
-                mb.order = nextOrder++;
                 behaviours.Add(mb);
 
                 if (silent == 0 && mb.gameObject.activeInHierarchy)

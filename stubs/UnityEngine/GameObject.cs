@@ -13,10 +13,6 @@ namespace UnityEngine
         private bool active = true;
         private readonly RectTransform rectTransform;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;

@@ -29,9 +29,9 @@ namespace UnityEngine
 
         public static T FromJson<T>(string json)
         {
-            object obj = typeof(T).IsValueType ? RuntimeHelpers.GetUninitializedObject(typeof(T)) : Activator.CreateInstance(typeof(T), true);
-            FromJsonOverwrite(json, obj);
-            return (T)obj;
+            object result = typeof(T).IsValueType ? RuntimeHelpers.GetUninitializedObject(typeof(T)) : Activator.CreateInstance(typeof(T), true);
+            FromJsonOverwrite(json, result);
+            return (T)result;
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)

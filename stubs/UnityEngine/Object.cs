@@ -171,11 +171,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, started;
-        internal int order;
-
-        public MonoBehaviour()
-        {
-        }
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {

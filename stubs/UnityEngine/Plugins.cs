@@ -20,9 +20,9 @@ namespace Spine.Unity
 {
     public class SkeletonAnimator : UnityEngine.MonoBehaviour
     {
-        private Spine.Skeleton skeletonData;
+        private Spine.Skeleton cachedSkeleton;
 
-        public Spine.Skeleton skeleton => skeletonData ?? (skeletonData = new Spine.Skeleton());
+        public Spine.Skeleton skeleton => cachedSkeleton ?? (cachedSkeleton = new Spine.Skeleton());
     }
 }
 
